@@ -1,0 +1,13 @@
+namespace IEWebSiteLogon
+{
+    public enum PageType
+    {
+        None,
+
+        Normal,
+
+        UserOnly,
+
+        PasswordOnly
+    }
+}

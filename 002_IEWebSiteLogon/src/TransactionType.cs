@@ -1,0 +1,11 @@
+namespace IEWebSiteLogon
+{
+    public enum TransactionType
+    {
+        none,
+
+        TransactionType_Logon,
+
+        TransactionType_Register
+    }
+}
