@@ -12,6 +12,12 @@ namespace IEWebSiteLogon
     {
         public InternetExplorer IE { get; protected set; }
 
+        public IEAdapter(InternetExplorer ie)
+        {
+            IE = ie;
+            IE.DownloadComplete += ie_DownloadComplete;
+        }
+
         /// <summary>
         /// Each document getter returns null when there is no browser or the document does not
         /// expose that interface.

@@ -46,6 +46,21 @@ namespace IEWebSiteLogon
         private string _cachedPassword;
         private string _cachedLogonURL;
 
+        public IEExplorerStack(InternetExplorer ie)
+        {
+            _ieWindow = ie;
+            _ieWindow.DocumentComplete += _ieWindow_DocumentComplete;
+            _ieWindow.DownloadComplete += _ieWindow_DownloadComplete;
+            _ieWindow.WindowStateChanged += _ieWindow_WindowStateChanged;
+            _ieWindow.OnQuit += ie_OnQuit;
+
+            // A window opened just now is scanned even before it comes to the front.
+            _isIEOpenedJustNow = true;
+            System.Timers.Timer checkTimer = new System.Timers.Timer(3000);
+            checkTimer.Elapsed += checkTimer_Elapsed;
+            checkTimer.Start();
+        }
+
         [DllImport("user32.dll")]
         private static extern bool GetWindowRect(IntPtr hwnd, ref RECT rect);
         

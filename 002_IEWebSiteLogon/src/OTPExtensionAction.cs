@@ -5,7 +5,6 @@ using BioLayerAdapter;
 using IEWebSiteLogon.UI;
 using System.Windows.Forms;
 using IEWebSiteLogon.Util;
-using IEWebSiteLogon.DataSource;
 
 namespace IEWebSiteLogon
 {

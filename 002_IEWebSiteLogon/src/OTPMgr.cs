@@ -23,7 +23,7 @@ namespace IEWebSiteLogon
             }
 
             _lastOTPPageType = pageType;
-            if (false == BioLayerAdapter.BioAdapter.IsProfileExist(doc.url))
+            if (false == BioAdapter.IsProfileExist(doc.url))
             {
                 return false;
             }
@@ -43,7 +43,7 @@ namespace IEWebSiteLogon
                 // fill CID
                 if (elements.CIDElement != null)
                 {
-                    string strCID = BioLayerAdapter.BioAdapter.GetVIPCID();
+                    string strCID = BioAdapter.GetVIPCID();
                     if (!string.IsNullOrEmpty(strCID))
                     {
                         elements.CIDElement.value = strCID;
@@ -213,7 +213,7 @@ namespace IEWebSiteLogon
                                 if (!string.IsNullOrEmpty(otpName))
                                 {
                                     otpElements.OTP1Element = PageRW.GetElementByName(otpElements.FormElement, otpName);
-                                    if (otpElements.OTP1Element != null)
+                                    if (otpElements.OTP1Element == null)
                                     {
                                         return false;
                                     }

@@ -91,7 +91,7 @@ namespace IEWebSiteLogon
         }
 
 
-        private string GetConfigWhiteListPath()
+        internal static string GetConfigWhiteListPath()
         {
             // A missing key or value throws inside the try and yields an empty path.
             try

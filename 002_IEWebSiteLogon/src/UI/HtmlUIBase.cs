@@ -3,7 +3,6 @@ using System.Linq;
 using SHDocVw;
 using mshtml;
 using System.Globalization;
-using IEWebSiteLogon.Extension;
 using System.ServiceModel.Web;
 using Microsoft.Win32;
 using BioLayerAdapter;

@@ -5,8 +5,6 @@ using IEWebSiteLogon.Properties;
 using SHDocVw;
 
 using InternetExplorer = SHDocVw.InternetExplorer;
-using DWebBrowserEvents2_NavigateErrorEventHandler = SHDocVw.DWebBrowserEvents2_NavigateErrorEventHandler;
-using DWebBrowserEvents2_NavigateErrorEvent = SHDocVw.DWebBrowserEvents2_NavigateErrorEvent;
 using System.Security.Principal;
 using System.Runtime.Serialization.Json;
 using Microsoft.Win32;

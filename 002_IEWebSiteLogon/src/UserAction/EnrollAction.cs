@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using SyraRia.Util;
 using IEWebSiteLogon.Util;
-using SyraRia.UI;
 using Microsoft.Win32;
 using System.Text;
 

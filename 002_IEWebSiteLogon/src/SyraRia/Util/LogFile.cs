@@ -149,7 +149,7 @@ namespace SyraRia.Util
         }
         public static void LogLine(LogLevel logLevel, string function, string text, Exception e)
         {
-            if (_logFile != null && logLevel >= _logLevel && logLevel <= LogLevel.LogLevel_Trace)
+            if (_logFile != null && logLevel >= _logLevel && logLevel <= LogLevel.LogLevel_Fatal)
             {
                 using (FileStream fs = _logFile.Open(FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                 {
