@@ -29,8 +29,17 @@ namespace SHDocVw
 
     public class ShellWindowsClass : IEnumerable
     {
+        static bool started;
+
         public IEnumerator GetEnumerator()
         {
+            // The window a user opens at start, on the page that IE_STANDIN_OPEN names.
+            string start = Environment.GetEnvironmentVariable("IE_STANDIN_OPEN");
+            if (!started && !string.IsNullOrEmpty(start))
+            {
+                started = true;
+                new InternetExplorer().Navigate(start);
+            }
             lock (InternetExplorer.open)
                 return InternetExplorer.open.ToArray().GetEnumerator();
         }
