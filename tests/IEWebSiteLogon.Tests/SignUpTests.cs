@@ -1,0 +1,276 @@
+using System;
+using System.IO;
+using System.Linq;
+using IEWebSiteLogon;
+using IEWebSiteLogon.UI;
+using Microsoft.Win32;
+using mshtml;
+using SHDocVw;
+using Xunit;
+
+/// <summary>
+/// A sign-in typed by the user: the agent finds its fields, offers to save it (enrolled user) or
+/// to enroll (no finger), and fills the support site's issue report.
+/// </summary>
+public class SignUpTests
+{
+    // The agent logs this on its first scan of each page it sees loaded.
+    const string Scanned = "IE window was refreshed by user.";
+
+    static int Count(string line)
+    {
+        string log = Agent.Log();
+        int n = 0;
+        for (int i = log.IndexOf(line); i >= 0; i = log.IndexOf(line, i + 1))
+            n++;
+        return n;
+    }
+
+    /// <summary>Does the user's part, then waits until the agent has scanned the page it led to.</summary>
+    static void Scan(Action user)
+    {
+        int n = Count(Scanned);
+        user();
+        Assert.True(Agent.WaitFor(() => Count(Scanned) > n));
+    }
+
+    /// <summary>
+    /// Signs in on the page of the window: by a click on the submit button, by Enter in it, or by a
+    /// form submit (IE raises onsubmit, then submits).
+    /// </summary>
+    static void SignIn(InternetExplorer ie, string user, string password, string how = "click")
+    {
+        Agent.TypeInto(ie, "user", user);
+        Agent.TypeInto(ie, "pass", password);
+        Scan(() => Agent.UI(() =>
+        {
+            IHTMLDocument3 doc = (IHTMLDocument3)ie.Document;
+            object e = ((IHTMLDocument4)doc).createEventObject();
+            if (how == "click")
+            {
+                doc.getElementById("go").click();
+                return;
+            }
+            if (how == "enter")
+            {
+                ((IHTMLEventObj)e).keyCode = 13;
+                ((IHTMLElement3)doc.getElementById("go")).fireEvent("onkeydown", ref e);
+            }
+            else
+                ((IHTMLElement3)doc.getElementById("signin")).fireEvent("onsubmit", ref e);
+            ((IHTMLFormElement)doc.getElementById("signin")).submit();
+        }));
+    }
+
+    static IHTMLElement Bar(InternetExplorer ie, string id)
+    {
+        return Agent.InFrame(ie, HtmlBarBase.HTML_ID_FRAME, id);
+    }
+
+    static IHTMLElement Discovery(InternetExplorer ie, string id)
+    {
+        return Agent.InFrame(ie, "Renvinia_DiscoveryDialog_Frame", id);
+    }
+
+    static string Id(object element)
+    {
+        return element == null ? "" : ((IHTMLElement)element).id;
+    }
+
+    [Theory]
+    [InlineData("https://login.live.com/login.html", TransactionType.TransactionType_Register, "user,,idSIButton9,")]
+    [InlineData("https://login.live.com/password.html", TransactionType.TransactionType_Register, ",pass,idSIButton9,")]
+    [InlineData("https://www.rules-test.com/common.html", TransactionType.TransactionType_Logon, "user,pass,go,signin")]
+    [InlineData("https://www.rules-test.com/twopass.html", TransactionType.TransactionType_Register, null)]
+    [InlineData("https://www.rules-test.com/twotext.html", TransactionType.TransactionType_Logon, null)]
+    [InlineData("https://www.rules-test.com/twotext.html", TransactionType.TransactionType_Register, "code,pass,go,signin")]
+    [InlineData("https://www.rules-test.com/frame.html", TransactionType.TransactionType_Register, "user,pass,go,signin")]
+    public void SignInFieldsAreFoundBySiteRuleOrCommonRuleInPageOrFrame(string url, TransactionType type, string found)
+    {
+        // user name, password, submit and form, by id; null when the page has no sign-in form.
+        Assert.Equal(found, Agent.UI(() =>
+        {
+            InternetExplorer ie = new InternetExplorer();
+            try
+            {
+                Agent.Go(ie, url);
+                IHTMLInputElement user = null, password = null;
+                IHTMLFormElement form = null;
+                IHTMLElement submit = null;
+                if (!PageRW.ParseHTML(type, (IHTMLDocument2)ie.Document, ref user, ref password, ref form, ref submit))
+                    return null;
+                return string.Join(",", Id(user), Id(password), Id(submit), Id(form));
+            }
+            finally
+            {
+                ie.Quit();
+            }
+        }));
+    }
+
+    [Fact]
+    public void ATwoPageSignInIsOfferedWithTheUserNameOfItsFirstPage()
+    {
+        // The sample's live.com rules take any host containing live.com and any URL containing
+        // login.live.com/login or /password, so this own domain gets them.
+        InternetExplorer ie = Agent.Open("https://www.signup-live.com/login.live.com/login.html");
+        try
+        {
+            Agent.TypeInto(ie, "user", "liv@example.com");
+            Scan(() => Agent.Click(Agent.Element(ie, "idSIButton9")));
+            Agent.TypeInto(ie, "pass", "pw1");
+            Scan(() => Agent.Click(Agent.Element(ie, "idSIButton9")));
+            Agent.Click(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+
+            var saved = BioAdapter.QueryProfileList("https://www.signup-live.com/").Single();
+            Assert.Equal("liv@example.com", saved.Account);
+            Assert.Equal("pw1", saved.Password);
+        }
+        finally
+        {
+            Agent.Close(ie);
+        }
+    }
+
+    [Theory]
+    [InlineData("www.signup-click.com", "click", RegisterHtmlBar.HTML_ID_BUTTON_SAVE)]
+    [InlineData("www.signup-enter.com", "enter", RegisterHtmlBar.HTML_ID_BUTTON_CLOSE)]
+    [InlineData("www.signup-form.com", "form", RegisterHtmlBar.HTML_ID_BUTTON_NEVER)]
+    public void ASignInIsOfferedForSavingOnTheNextPage(string host, string how, string button)
+    {
+        string url = "https://" + host + "/signin.html";
+        InternetExplorer ie = Agent.Open(url);
+        try
+        {
+            SignIn(ie, "eve", "pw1", how);
+            Assert.NotNull(Bar(ie, button));
+            Agent.Click(Bar(ie, button));
+            Assert.Null(Bar(ie, button));
+
+            var saved = BioAdapter.QueryProfileList(url);
+            Assert.Equal(button == RegisterHtmlBar.HTML_ID_BUTTON_SAVE ? "eve pw1 " + url : "",
+                string.Join("", saved.Select(p => p.Account + " " + p.Password + " " + p.FullAddr)));
+            Assert.Equal(button != RegisterHtmlBar.HTML_ID_BUTTON_NEVER, BioAdapter.IsWLOEnalbed(url));
+
+            if (button == RegisterHtmlBar.HTML_ID_BUTTON_NEVER)
+            {
+                Scan(() => Agent.Go(ie, url));
+                SignIn(ie, "eve", "pw1", how);
+                Assert.Null(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+            }
+        }
+        finally
+        {
+            Agent.Close(ie);
+        }
+    }
+
+    [Fact]
+    public void WithAlwaysRememberALaterSignInIsSavedWithoutTheBar()
+    {
+        InternetExplorer ie = Agent.Open("https://www.signup-always.com/signin.html");
+        try
+        {
+            SignIn(ie, "ada", "pw1");
+            Agent.Click(Bar(ie, RegisterHtmlBar.HTML_ID_CHECK_ALWAYS));
+            Agent.Click(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+
+            Scan(() => Agent.Go(ie, "https://www.signup-after.com/signin.html"));
+            SignIn(ie, "bob", "pw2");
+            Assert.Null(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+            Assert.Equal("bob", BioAdapter.QueryProfileList("https://www.signup-after.com/").Single().Account);
+        }
+        finally
+        {
+            // A setting of the layer that lasts for the run.
+            BioAdapter.AlwaysRemberWLOPassword = false;
+            Agent.Close(ie);
+        }
+    }
+
+    [Fact]
+    public void AUserWithoutAFingerIsOfferedEnrollment()
+    {
+        string fingers = Environment.GetEnvironmentVariable("BIOLAYER_ENROLLED_FINGERS");
+        string url = "https://www.signup-disco.com/signin.html", args = Agent.Home + "Splash.args.txt";
+        Environment.SetEnvironmentVariable("BIOLAYER_ENROLLED_FINGERS", "");
+        File.Delete(args);
+        InternetExplorer ie = Agent.Open(url);
+        try
+        {
+            SignIn(ie, "dan", "open sesame");
+            Agent.Click(Discovery(ie, DiscoveryHtmlDialog.HTML_ID_BUTTON_GetStarted));
+            Assert.Null(Discovery(ie, DiscoveryHtmlDialog.HTML_ID_BUTTON_GetStarted));
+            Assert.True(Agent.WaitFor(() => File.Exists(args) && File.ReadAllLines(args).Length == 4));
+            Assert.Equal(new[] { "dan", "open sesame", url, ie.HWND.ToString() }, File.ReadAllLines(args));
+
+            // Get started brought the agent's window to the front.
+            Agent.UI(() => ie.BringToFront());
+            Scan(() => Agent.Go(ie, url));
+            SignIn(ie, "dan", "pw2");
+            Agent.Click(Discovery(ie, DiscoveryHtmlDialog.HTML_ID_BUTTON_CLOSE));
+            Assert.Null(Discovery(ie, DiscoveryHtmlDialog.HTML_ID_BUTTON_CLOSE));
+
+            // Last: the layer cannot take a remind-later back for the rest of the run.
+            Scan(() => Agent.Go(ie, url));
+            SignIn(ie, "dan", "pw3");
+            IHTMLElement delay = Discovery(ie, DiscoveryHtmlDialog.HTML_ID_SELECT_DELAY);
+            Agent.UI(() =>
+            {
+                object e = ((IHTMLDocument4)ie.Document).createEventObject();
+                ((IHTMLSelectElement)delay).selectedIndex = 2;
+                ((IHTMLElement3)delay).fireEvent("onchange", ref e);
+            });
+            Assert.Null(Discovery(ie, DiscoveryHtmlDialog.HTML_ID_SELECT_DELAY));
+            Assert.True(BioAdapter.DiscoverySuppressed);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("BIOLAYER_ENROLLED_FINGERS", fingers);
+            Agent.Close(ie);
+        }
+    }
+
+    [Fact]
+    public void TheIssueReportIsFilledUpToTheOSFieldWhoseWMIQueryMonoLacks()
+    {
+        RegistryKey version = Registry.LocalMachine.CreateSubKey(@"Software\RenviNia\SyraRia\VersionInfo");
+        version.SetValue("InstalledVersion", "5.4.1");
+        InternetExplorer ie = Agent.Open("http://support.renvinia.com/a/SyraRiaIssueReport.aspx");
+        Func<string, string> value = id => Agent.UI(() => ((IHTMLInputElement)Agent.Element(ie, id)).value);
+        try
+        {
+            Assert.True(Agent.WaitFor(() => value("v") == "5.4.1"));
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", value("d"));
+            // The OS field asks WMI for the processor's width; the exception ends the scan there.
+            Assert.Throws<NotImplementedException>(() => IEExplorerStack.Detect3264());
+            Assert.Equal("", string.Concat(new[] { "os", "b", "l", "dv", "st" }.Select(value)));
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\RenviNia\SyraRia\VersionInfo");
+            Agent.Close(ie);
+        }
+    }
+
+    [Fact]
+    public void HelpOnTheBarOpensTheHelpPageInANewTab()
+    {
+        InternetExplorer ie = Agent.Open("https://www.signup-help.com/signin.html");
+        InternetExplorer help = null;
+        try
+        {
+            SignIn(ie, "hal", "pw1");
+            Agent.Click(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_HELP));
+            help = new ShellWindowsClass().Cast<InternetExplorer>().Last();
+            Assert.NotEqual(ie.HWND, help.HWND);
+            Assert.Equal(new Uri(Agent.Home + "Help/en-US_help/index.html").AbsoluteUri, Agent.Url(help));
+        }
+        finally
+        {
+            if (help != null && help != ie)
+                Agent.Close(help);
+            Agent.Close(ie);
+        }
+    }
+}
