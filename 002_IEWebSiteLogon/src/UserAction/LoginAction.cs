@@ -75,10 +75,10 @@ namespace IEWebSiteLogon.UserAction
                 if (!LoginBar.IsShown)
                 {
                     IEWLOForm.Trace("Show Login html bar.");
-                    this.LoginBar.Show(this.IsBiometric, this.IsPassword, Accounts);
                     LoginBar.Closed += LoginBar_Closed;
                     LoginBar.Help += LoginBar_Help;
                     LoginBar.Login += LoginBar_Login;
+                    this.LoginBar.Show(this.IsBiometric, this.IsPassword, Accounts);
                 }
             }
         }
