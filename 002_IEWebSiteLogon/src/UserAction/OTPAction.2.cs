@@ -235,7 +235,10 @@ namespace IEWebSiteLogon.UserAction
                 }
 
                 // Recorded so the next request rejects this code.
-                _lastOTP = otp1;
+                if (result)
+                {
+                    _lastOTP = otp1;
+                }
             }
             else
             {
@@ -274,7 +277,10 @@ namespace IEWebSiteLogon.UserAction
                         return false;
                     }
                 }
-                _lastOTP = otp2;
+                if (result)
+                {
+                    _lastOTP = otp2;
+                }
             }
 
             return result;
