@@ -114,6 +114,12 @@ public static class Agent
         });
     }
 
+    /// <summary>An element inside the bar's frame, or null.</summary>
+    public static IHTMLElement Bar(InternetExplorer ie, string id)
+    {
+        return InFrame(ie, IEWebSiteLogon.UI.HtmlBarBase.HTML_ID_FRAME, id);
+    }
+
     public static void TypeInto(InternetExplorer ie, string id, string text)
     {
         UI(() => { ((IHTMLInputElement)((IHTMLDocument3)ie.Document).getElementById(id)).value = text; });

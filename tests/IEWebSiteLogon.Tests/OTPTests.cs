@@ -285,8 +285,8 @@ public class VipDiscoveryTests
             Assert.Equal(signIn + "?x=home", Agent.Url(ie));
             Assert.Null(Agent.Element(ie, Dialog));
 
-            Assert.True(Agent.WaitFor(() => Agent.InFrame(ie, HtmlBarBase.HTML_ID_FRAME, RegisterHtmlBar.HTML_ID_BUTTON_SAVE) != null));
-            Agent.Click(Agent.InFrame(ie, HtmlBarBase.HTML_ID_FRAME, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+            Assert.True(Agent.WaitFor(() => Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE) != null));
+            Agent.Click(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
             Assert.NotNull(Agent.Element(ie, Dialog));
         }
         finally

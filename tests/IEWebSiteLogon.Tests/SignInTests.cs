@@ -29,18 +29,13 @@ public class SignInTests
     {
         Save("https://" + host + "/signin.html", accounts);
         InternetExplorer ie = Agent.Open("https://" + host + "/signin.html");
-        Assert.True(Agent.WaitFor(() => Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null));
+        Assert.True(Agent.WaitFor(() => Agent.Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null));
         return ie;
-    }
-
-    static IHTMLElement Bar(InternetExplorer ie, string id)
-    {
-        return Agent.InFrame(ie, HtmlBarBase.HTML_ID_FRAME, id);
     }
 
     static string Description(InternetExplorer ie)
     {
-        return Agent.UI(() => Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION).innerText);
+        return Agent.UI(() => Agent.Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION).innerText);
     }
 
     static string Value(IHTMLElement input)
@@ -50,9 +45,9 @@ public class SignInTests
 
     static void LogIn(InternetExplorer ie, string password)
     {
-        IHTMLElement box = Bar(ie, LoginHtmlBar.HTML_ID_INPUT_PASSWORD);
+        IHTMLElement box = Agent.Bar(ie, LoginHtmlBar.HTML_ID_INPUT_PASSWORD);
         Agent.UI(() => { ((IHTMLInputElement)box).value = password; });
-        Agent.Click(Bar(ie, LoginHtmlBar.HTML_ID_BUTTON_LOGIN));
+        Agent.Click(Agent.Bar(ie, LoginHtmlBar.HTML_ID_BUTTON_LOGIN));
     }
 
     [Fact]
@@ -62,7 +57,7 @@ public class SignInTests
         try
         {
             IHTMLElement user = Agent.Element(ie, "user"), pass = Agent.Element(ie, "pass");
-            Assert.Contains("ann", Agent.UI(() => ((IHTMLElement)((IHTMLDOMNode)Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION)).parentNode).innerText));
+            Assert.Contains("ann", Agent.UI(() => ((IHTMLElement)((IHTMLDOMNode)Agent.Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION)).parentNode).innerText));
             Assert.Equal(R("IDS_SWIPE_FINGER"), Description(ie));
 
             BioLayer.Swipe(FingerType.FINGER_RIGHT_INDEX);
@@ -83,7 +78,7 @@ public class SignInTests
         try
         {
             IHTMLElement user = Agent.Element(ie, "user"), pass = Agent.Element(ie, "pass");
-            IHTMLElement select = Bar(ie, LoginHtmlBar.HTML_ID_SELECT_ACCOUNT);
+            IHTMLElement select = Agent.Bar(ie, LoginHtmlBar.HTML_ID_SELECT_ACCOUNT);
             Assert.Equal("annbob", Agent.UI(() => select.innerText));
             Agent.UI(() => { ((IHTMLSelectElement)select).selectedIndex = 1; });
 
@@ -112,7 +107,7 @@ public class SignInTests
         try
         {
             IHTMLElement user = Agent.Element(ie, "user");
-            Agent.Click(Bar(ie, button));
+            Agent.Click(Agent.Bar(ie, button));
             Assert.True(Agent.WaitFor(() => Agent.Element(ie, HtmlBarBase.HTML_ID_FRAME) == null));
             Assert.False(Agent.WaitFor(() => Value(user) != "", 1000));
             Assert.Equal("https://" + host + "/signin.html", Agent.Url(ie));
@@ -132,7 +127,7 @@ public class SignInTests
         try
         {
             IHTMLElement login = Agent.Element(ie, "login"), passwd = null;
-            Assert.True(Agent.WaitFor(() => Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null));
+            Assert.True(Agent.WaitFor(() => Agent.Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null));
             BioLayer.Swipe(FingerType.FINGER_RIGHT_INDEX);
 
             Assert.True(Agent.WaitFor(() => (passwd = Agent.Element(ie, "passwd")) != null));
@@ -155,10 +150,10 @@ public class SignInTests
         InternetExplorer ie = Agent.Open(url);
         try
         {
-            Assert.False(Agent.WaitFor(() => Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null, 1500));
+            Assert.False(Agent.WaitFor(() => Agent.Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null, 1500));
             BioAdapter.SetAuthenticationEnabled(url);
             Agent.Go(ie, url);
-            Assert.True(Agent.WaitFor(() => Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null));
+            Assert.True(Agent.WaitFor(() => Agent.Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null));
         }
         finally
         {
@@ -173,7 +168,7 @@ public class SignInTests
         try
         {
             IHTMLElement user = Agent.Element(ie, "user");
-            IHTMLElement logo = Bar(ie, LoginHtmlBar.HTML_ID_LOGO);
+            IHTMLElement logo = Agent.Bar(ie, LoginHtmlBar.HTML_ID_LOGO);
             UIResource images = new UIResource();
             // The placeholder logo and pause images are alike, so the logo is blanked to see it set.
             Agent.UI(() => logo.setAttribute("src", "", 1));
@@ -209,7 +204,7 @@ public class SignInTests
         try
         {
             ie = SignInPage("www.nobio-signin.com", "ann");
-            Assert.Null(Bar(ie, LoginHtmlBar.HTML_ID_LOGO));
+            Assert.Null(Agent.Bar(ie, LoginHtmlBar.HTML_ID_LOGO));
 
             other = Agent.UI(() => new InternetExplorer());
             Assert.True(Agent.WaitFor(() => Description(ie) == R("IDS_ENTER_PASSWORD_NOTICE")));

@@ -62,11 +62,6 @@ public class SignUpTests
         }));
     }
 
-    static IHTMLElement Bar(InternetExplorer ie, string id)
-    {
-        return Agent.InFrame(ie, HtmlBarBase.HTML_ID_FRAME, id);
-    }
-
     static IHTMLElement Discovery(InternetExplorer ie, string id)
     {
         return Agent.InFrame(ie, "Renvinia_DiscoveryDialog_Frame", id);
@@ -120,7 +115,7 @@ public class SignUpTests
             Scan(() => Agent.Click(Agent.Element(ie, "idSIButton9")));
             Agent.TypeInto(ie, "pass", "pw1");
             Scan(() => Agent.Click(Agent.Element(ie, "idSIButton9")));
-            Agent.Click(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+            Agent.Click(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
 
             var saved = BioAdapter.QueryProfileList("https://www.signup-live.com/").Single();
             Assert.Equal("liv@example.com", saved.Account);
@@ -143,9 +138,9 @@ public class SignUpTests
         try
         {
             SignIn(ie, "eve", "pw1", how);
-            Assert.NotNull(Bar(ie, button));
-            Agent.Click(Bar(ie, button));
-            Assert.Null(Bar(ie, button));
+            Assert.NotNull(Agent.Bar(ie, button));
+            Agent.Click(Agent.Bar(ie, button));
+            Assert.Null(Agent.Bar(ie, button));
 
             var saved = BioAdapter.QueryProfileList(url);
             Assert.Equal(button == RegisterHtmlBar.HTML_ID_BUTTON_SAVE ? "eve pw1 " + url : "",
@@ -156,7 +151,7 @@ public class SignUpTests
             {
                 Scan(() => Agent.Go(ie, url));
                 SignIn(ie, "eve", "pw1", how);
-                Assert.Null(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+                Assert.Null(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
             }
         }
         finally
@@ -172,12 +167,12 @@ public class SignUpTests
         try
         {
             SignIn(ie, "ada", "pw1");
-            Agent.Click(Bar(ie, RegisterHtmlBar.HTML_ID_CHECK_ALWAYS));
-            Agent.Click(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+            Agent.Click(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_CHECK_ALWAYS));
+            Agent.Click(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
 
             Scan(() => Agent.Go(ie, "https://www.signup-after.com/signin.html"));
             SignIn(ie, "bob", "pw2");
-            Assert.Null(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
+            Assert.Null(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
             Assert.Equal("bob", BioAdapter.QueryProfileList("https://www.signup-after.com/").Single().Account);
         }
         finally
@@ -261,7 +256,7 @@ public class SignUpTests
         try
         {
             SignIn(ie, "hal", "pw1");
-            Agent.Click(Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_HELP));
+            Agent.Click(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_HELP));
             help = new ShellWindowsClass().Cast<InternetExplorer>().Last();
             Assert.NotEqual(ie.HWND, help.HWND);
             Assert.Equal(new Uri(Agent.Home + "Help/en-US_help/index.html").AbsoluteUri, Agent.Url(help));
