@@ -1,5 +1,8 @@
 // Stands in for Internet Explorer's HTML documents: AngleSharp holds the tree, and one wrapper per
-// node answers as the mshtml interfaces that fit it. Events fire synchronously; scripts never run.
+// node answers as the mshtml interfaces that fit it. The user's events (click, keydown, blur, change,
+// submit) fire synchronously; scripts never run. As in Internet Explorer, an inserted IFRAME has its
+// window and an empty document at once, and loads (its src, then onload) after the inserting call
+// has returned, posted to the thread that created the browser window.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,8 +50,10 @@ namespace mshtml
         public IHTMLDOMNode insertBefore(IHTMLDOMNode newChild, object refChild)
         {
             INode c = ((Node)newChild).n;
+            foreach (var f in c.GetDescendantsAndSelf().OfType<IHtmlInlineFrameElement>())
+                ((Frame)Wrap(f)).Blank();
             n.InsertBefore(c, refChild == null ? null : ((Node)refChild).n);
-            LoadFrames(c.GetDescendantsAndSelf());
+            PostFrameLoads(c.GetDescendantsAndSelf());
             return newChild;
         }
 
@@ -58,11 +63,28 @@ namespace mshtml
             return oldChild;
         }
 
+        static IEnumerable<IHtmlInlineFrameElement> InPage(IEnumerable<INode> nodes)
+        {
+            return nodes.OfType<IHtmlInlineFrameElement>().Where(f => f.GetAncestors().OfType<IDocument>().Any()).ToList();
+        }
+
         // Each frame among nodes that is in a page loads its document and raises onload.
         internal static void LoadFrames(IEnumerable<INode> nodes)
         {
-            foreach (var f in nodes.OfType<IHtmlInlineFrameElement>().Where(f => f.GetAncestors().OfType<IDocument>().Any()).ToList())
+            foreach (var f in InPage(nodes))
                 ((Frame)Wrap(f)).Load(f.GetAttribute("src") ?? "about:blank");
+        }
+
+        // Each frame among nodes that is in a page has an empty document now and loads later, on
+        // the window's thread, if it is still in a page then.
+        internal static void PostFrameLoads(IEnumerable<INode> nodes)
+        {
+            foreach (var f in InPage(nodes))
+            {
+                var frame = (Frame)Wrap(f);
+                frame.Blank();
+                ((Doc)Wrap(f.Owner)).win.Post(() => LoadFrames(new INode[] { f }));
+            }
         }
     }
 
@@ -75,7 +97,7 @@ namespace mshtml
         internal IElement e => (IElement)n;
         public string id { get => e.Id; set => e.Id = value; }
         public IHTMLStyle style => new Style(e);
-        public string innerHTML { get => e.InnerHtml; set { e.InnerHtml = value; LoadFrames(e.GetDescendants()); } }
+        public string innerHTML { get => e.InnerHtml; set { e.InnerHtml = value; PostFrameLoads(e.GetDescendants()); } }
         public string outerHTML => e.OuterHtml;
         public string innerText { get => e.TextContent; set => e.TextContent = value; }
         public string tagName => e.TagName;
@@ -187,6 +209,13 @@ namespace mshtml
         public object Document => doc;
         public int HWND => ((Doc)Wrap(n.Owner)).win.HWND;
         public void Navigate2(ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers) => Load(Convert.ToString(URL));
+
+        // The empty about:blank document that a frame has until it loads.
+        internal void Blank()
+        {
+            if (doc == null)
+                doc = Doc.Load("about:blank", ((Doc)Wrap(n.Owner)).win, this);
+        }
 
         internal void Load(string url)
         {

@@ -50,6 +50,8 @@ namespace SHDocVw
         internal static readonly List<InternetExplorer> open = new List<InternetExplorer>();
         static int lastHwnd = 0x10000;
         Doc doc;
+        // The thread that opened the window, where its frames load.
+        readonly SynchronizationContext thread = SynchronizationContext.Current ?? new SynchronizationContext();
 
         public event DWebBrowserEvents2_DocumentCompleteEventHandler DocumentComplete;
         public event DWebBrowserEvents2_DownloadCompleteEventHandler DownloadComplete;
@@ -103,6 +105,11 @@ namespace SHDocVw
             ReadyState = tagREADYSTATE.READYSTATE_COMPLETE;
             object u = doc.url;
             DocumentComplete?.Invoke(this, ref u);
+        }
+
+        internal void Post(Action work)
+        {
+            thread.Post(_ => work(), null);
         }
 
         public void Quit()

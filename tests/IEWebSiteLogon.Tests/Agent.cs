@@ -104,14 +104,23 @@ public static class Agent
         return UI(() => ((IHTMLDocument3)ie.Document).getElementById(id));
     }
 
-    /// <summary>An element inside the frame of a bar or dialog, or null.</summary>
+    /// <summary>
+    /// An element inside the frame of a bar or dialog, or null. A frame loads after it is put in
+    /// the page, as in IE, so a frame still empty is waited for.
+    /// </summary>
     public static IHTMLElement InFrame(InternetExplorer ie, string frameId, string id)
     {
-        return UI(() =>
+        IHTMLElement found = null;
+        WaitFor(() => UI(() =>
         {
+            found = null;
             IHTMLFrameBase2 frame = ((IHTMLDocument3)ie.Document).getElementById(frameId) as IHTMLFrameBase2;
-            return frame == null ? null : ((IHTMLDocument3)frame.contentWindow.document).getElementById(id);
-        });
+            if (frame == null)
+                return true;
+            found = ((IHTMLDocument3)frame.contentWindow.document).getElementById(id);
+            return frame.contentWindow.document.body.innerHTML != "";
+        }));
+        return found;
     }
 
     /// <summary>An element inside the bar's frame, or null.</summary>
