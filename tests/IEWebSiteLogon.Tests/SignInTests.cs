@@ -195,7 +195,7 @@ public class SignInTests
     }
 
     // Without a sensor the identity's password is the way in (IsBiometric is false): the bar
-    // shows the password notice whether its window is in front or not.
+    // opens with the password notice and shows it whether its window is in front or not.
     [Fact]
     public void WithoutASensorTheBarAsksForThePasswordInFrontOrNot()
     {
@@ -205,6 +205,7 @@ public class SignInTests
         {
             ie = SignInPage("www.nobio-signin.com", "ann");
             Assert.Null(Agent.Bar(ie, LoginHtmlBar.HTML_ID_LOGO));
+            Assert.Equal(R("IDS_ENTER_PASSWORD_NOTICE"), Description(ie));
 
             other = Agent.UI(() => new InternetExplorer());
             Assert.True(Agent.WaitFor(() => Description(ie) == R("IDS_ENTER_PASSWORD_NOTICE")));

@@ -207,7 +207,7 @@ namespace IEWebSiteLogon.UI
             }
             else if (accounts.Count == 1)
                 sb.AppendFormat("<span style=\"float:{0};margin:0px 8px;font-weight:bold;\">{1}</span>", near, WebUtility.HtmlEncode(accounts[0].userName));
-            sb.AppendFormat("<span id=\"{0}\" style=\"float:{1};margin:0px 8px;\">{2}</span>", HTML_ID_DESCRIPTION, near, isBiometric ? Resources.IDS_SWIPE_FINGER : string.Empty);
+            sb.AppendFormat("<span id=\"{0}\" style=\"float:{1};margin:0px 8px;\">{2}</span>", HTML_ID_DESCRIPTION, near, isBiometric ? Resources.IDS_SWIPE_FINGER : Resources.IDS_ENTER_PASSWORD_NOTICE);
             if (isPassword)
             {
                 sb.AppendFormat("<input id=\"{0}\" type=\"password\" placeholder=\"{1}\" style=\"float:{2};width:150px;height:20px;margin:7px 4px;\" />", HTML_ID_INPUT_PASSWORD, Resources.IDS_TYPE_MASTER_PASSWORD, near);
