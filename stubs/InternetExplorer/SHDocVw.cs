@@ -1,5 +1,7 @@
 // Stands in for Internet Explorer's browser objects (SHDocVw): windows that load pages into the
-// mshtml stand-in, listed while open, with the foreground kept by the user32 stand-in.
+// mshtml stand-in, listed while open, with the foreground kept by the user32 stand-in. Like Internet
+// Explorer it records its version, this stand-in's own 1.0, under
+// HKLM\Software\Microsoft\Internet Explorer (value Version) when that is missing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +84,9 @@ namespace SHDocVw
                     Buffer.BlockCopy(new[] { 44, 0, 1, -1, -1, -1, -1, r[0], r[1], r[2], r[3] }, 0, b, 0, 44);
                     k.SetValue("Window_Placement", b, RegistryValueKind.Binary);
                 }
+            using (var k = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Internet Explorer"))
+                if (k.GetValue("Version") == null)
+                    k.SetValue("Version", "1.0");
             BringToFront();
         }
 

@@ -18,6 +18,8 @@ public static class Agent
     public static readonly string Bin = Path.GetDirectoryName(typeof(Agent).Assembly.Location);
     public static readonly string Home = Path.Combine(Path.GetTempPath(), "iewlo-home-" + Guid.NewGuid().ToString("N")) + "/";
     public static readonly IEWLOForm Form;
+    // The sample product folder's version (its config.json), as the installer records it.
+    public const string InstalledVersion = "1.0";
 
     static Agent()
     {
@@ -30,6 +32,7 @@ public static class Agent
         }
         File.Copy(Path.Combine(Bin, "TestData", "otp.json"), Home + "websitelogon@syraria.com/chrome/content/otp.json", true);
         Registry.LocalMachine.CreateSubKey(@"Software\RenviNia\SyraRia").SetValue("TBA_HOME", Home);
+        Registry.LocalMachine.CreateSubKey(@"Software\Renvinia\SyraRia\VersionInfo").SetValue("InstalledVersion", InstalledVersion);
         Environment.SetEnvironmentVariable("IE_STANDIN_SITES", Path.Combine(Bin, "Sites"));
         Environment.SetEnvironmentVariable("BIOLAYER_SENSOR", "1");
         Environment.SetEnvironmentVariable("BIOLAYER_ENROLLED_FINGERS", "FINGER_RIGHT_INDEX");

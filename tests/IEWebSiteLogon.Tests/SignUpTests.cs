@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using IEWebSiteLogon;
@@ -227,23 +228,24 @@ public class SignUpTests
     }
 
     [Fact]
-    public void TheIssueReportIsFilledUpToTheOSFieldWhoseWMIQueryMonoLacks()
+    public void EveryFieldOfTheIssueReportIsFilledAndItsURLEmptied()
     {
-        RegistryKey version = Registry.LocalMachine.CreateSubKey(@"Software\RenviNia\SyraRia\VersionInfo");
-        version.SetValue("InstalledVersion", "5.4.1");
         InternetExplorer ie = Agent.Open("http://support.renvinia.com/a/SyraRiaIssueReport.aspx");
         Func<string, string> value = id => Agent.UI(() => ((IHTMLInputElement)Agent.Element(ie, id)).value);
         try
         {
-            Assert.True(Agent.WaitFor(() => value("v") == "5.4.1"));
+            // The URL field, last in the form, is emptied once the scan has gone through the rest.
+            Assert.True(Agent.WaitFor(() => value("u") == ""));
+            Assert.Equal("Fingerprint sensor stand-in", value("st"));
+            Assert.Equal(CultureInfo.CurrentCulture.NativeName, value("l"));
             Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", value("d"));
-            // The OS field asks WMI for the processor's width; the exception ends the scan there.
-            Assert.Throws<NotImplementedException>(() => IEExplorerStack.Detect3264());
-            Assert.Equal("", string.Concat(new[] { "os", "b", "l", "dv", "st" }.Select(value)));
+            Assert.Equal(Agent.InstalledVersion, value("v"));
+            Assert.Equal("1.0.0.1", value("dv"));
+            Assert.Equal("IE/" + Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer").GetValue("Version"), value("b"));
+            Assert.EndsWith(" " + (Environment.Is64BitOperatingSystem ? 64 : 32) + "bit", value("os"));
         }
         finally
         {
-            Registry.LocalMachine.DeleteSubKeyTree(@"Software\RenviNia\SyraRia\VersionInfo");
             Agent.Close(ie);
         }
     }
