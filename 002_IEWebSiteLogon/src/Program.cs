@@ -60,8 +60,8 @@ namespace IEWebSiteLogon
         }
 
         /// <summary>
-        /// Returns every whitelist entry whose Domain occurs anywhere in the host and whose URL
-        /// pattern matches the full URL, ignoring case. The list is empty when no configuration is
+        /// Returns every whitelist entry whose Domain is the host or a parent domain of it and whose
+        /// URL pattern matches the full URL, ignoring case. The list is empty when no configuration is
         /// loaded. A relative or malformed url makes the Uri constructor throw.
         /// </summary>
         public List<WebsiteObject> GetWebsiteObjectByURL(string url)
@@ -72,9 +72,8 @@ namespace IEWebSiteLogon
                 Uri uri = new Uri(url);
                 foreach (WebsiteObject ws in _rootObject.WebsiteList)
                 {
-                    // This is a plain substring test, not a suffix test. A Domain of "site.com"
-                    // also matches the host "mysite.com".
-                    if (uri.Host.IndexOf(ws.Domain) > -1)
+                    // A Domain of "site.com" matches "site.com" and "www.site.com", not "mysite.com".
+                    if (uri.Host == ws.Domain || uri.Host.EndsWith("." + ws.Domain))
                     {
                         // The pattern is unanchored unless the config anchors it, so it may match
                         // anywhere in the URL.
