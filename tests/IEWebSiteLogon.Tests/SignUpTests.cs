@@ -198,7 +198,8 @@ public class SignUpTests
             Agent.Click(Discovery(ie, DiscoveryHtmlDialog.HTML_ID_BUTTON_GetStarted));
             Assert.Null(Discovery(ie, DiscoveryHtmlDialog.HTML_ID_BUTTON_GetStarted));
             Assert.True(Agent.WaitFor(() => File.Exists(args) && File.ReadAllLines(args).Length == 4));
-            Assert.Equal(new[] { "dan", "open sesame", url, ie.HWND.ToString() }, File.ReadAllLines(args));
+            // The password comes on Splash's standard input, after its arguments, not among them.
+            Assert.Equal(new[] { "dan", url, ie.HWND.ToString(), "open sesame" }, File.ReadAllLines(args));
 
             // Get started brought the agent's window to the front.
             Agent.UI(() => ie.BringToFront());

@@ -281,22 +281,30 @@ namespace IEWebSiteLogon.UserAction
                     try
                     {
                         BackToDT();
-                        RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\RenviNia\SyraRia");
-                        if (Key != null)
+                        using (RegistryKey Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\RenviNia\SyraRia"))
                         {
-                            IEWLOForm.MakeForeGround();
-                            string TBA_HOME_PATH = Key.GetValue("TBA_HOME").ToString();
-                            string path = TBA_HOME_PATH + "Splash.exe";
-                            string para = QuoteArgument(Profile.Account) + " " + QuoteArgument(Profile.Password) + " " + QuoteArgument(Profile.FullAddr) + " " + ((SHDocVw.IWebBrowser2)IEAdapter.IE).HWND;
-                            System.Diagnostics.Process Proc = new System.Diagnostics.Process();
-                            Proc.StartInfo.UseShellExecute = false;
-                            Proc.StartInfo.FileName = path;
-                            Proc.StartInfo.Arguments = para;
-                            Proc.Start();
+                            if (Key != null)
+                            {
+                                IEWLOForm.MakeForeGround();
+                                string TBA_HOME_PATH = Key.GetValue("TBA_HOME").ToString();
+                                string path = TBA_HOME_PATH + "Splash.exe";
+                                // The password goes through the program's standard input, not its
+                                // command line, which other processes can read.
+                                string para = QuoteArgument(Profile.Account) + " " + QuoteArgument(Profile.FullAddr) + " " + ((SHDocVw.IWebBrowser2)IEAdapter.IE).HWND;
+                                System.Diagnostics.Process Proc = new System.Diagnostics.Process();
+                                Proc.StartInfo.UseShellExecute = false;
+                                Proc.StartInfo.FileName = path;
+                                Proc.StartInfo.Arguments = para;
+                                Proc.StartInfo.RedirectStandardInput = true;
+                                Proc.Start();
+                                Proc.StandardInput.WriteLine(Profile.Password);
+                                Proc.StandardInput.Close();
+                            }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        IEWLOForm.Trace("launchApp exception: " + ex.Message);
                     }
                 }));
         }
