@@ -118,7 +118,7 @@ namespace IEWebSiteLogon
             InternetExplorer iex = (InternetExplorer)pDisp;
             IHTMLDocument2 iehdoc = iex.Document as IHTMLDocument2;
             IHTMLDocument2 ieinsthdoc = _ieWindow.Document as IHTMLDocument2;
-            if (iehdoc.Equals(ieinsthdoc))
+            if (Equals(iehdoc, ieinsthdoc))
             {
                 return true;
             }

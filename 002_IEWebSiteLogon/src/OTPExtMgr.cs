@@ -102,6 +102,9 @@ namespace IEWebSiteLogon
             _isShowVIPDiscovery = false;
             _ie = ie;
             IHTMLDocument2 document = ie.Document as IHTMLDocument2;
+            // A document that is not HTML, such as a PDF or a folder view, has no OTP page.
+            if (document == null)
+                return false;
             return ProcessOTPExtPage(document);
         }
 
