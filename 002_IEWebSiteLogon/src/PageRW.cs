@@ -167,7 +167,8 @@ namespace IEWebSiteLogon
                     }
                     // if no submit then search for a 'login' button
                     var ie = element as IHTMLElement;
-                    if (ie.innerText.ToLower() == "login")
+                    // A button without text, such as an icon button, has no innerText.
+                    if (ie.innerText != null && ie.innerText.ToLower() == "login")
                     {
                         submitButton = ie;
                     }

@@ -99,7 +99,8 @@ namespace mshtml
         public IHTMLStyle style => new Style(e);
         public string innerHTML { get => e.InnerHtml; set { e.InnerHtml = value; PostFrameLoads(e.GetDescendants()); } }
         public string outerHTML => e.OuterHtml;
-        public string innerText { get => e.TextContent; set => e.TextContent = value; }
+        // As in Internet Explorer, an element without text has no innerText (null).
+        public string innerText { get => e.TextContent == "" ? null : e.TextContent; set => e.TextContent = value; }
         public string tagName => e.TagName;
         public string className { get => e.ClassName; set => e.ClassName = value; }
         public object getAttribute(string strAttributeName, int lFlags = 0) => e.GetAttribute(strAttributeName);

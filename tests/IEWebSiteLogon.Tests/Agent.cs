@@ -23,7 +23,8 @@ public static class Agent
 
     static Agent()
     {
-        // TBA_HOME: the program's sample product folder, with the tests' OTP site list.
+        // TBA_HOME: the program's sample product folder, with the tests' OTP site list and sign-in
+        // field rules.
         foreach (string file in Directory.GetFiles(Path.Combine(Bin, "TBA_HOME"), "*", SearchOption.AllDirectories))
         {
             string target = Home + file.Substring(Path.Combine(Bin, "TBA_HOME").Length + 1);
@@ -31,6 +32,7 @@ public static class Agent
             File.Copy(file, target);
         }
         File.Copy(Path.Combine(Bin, "TestData", "otp.json"), Home + "websitelogon@syraria.com/chrome/content/otp.json", true);
+        File.Copy(Path.Combine(Bin, "TestData", "config.json"), Home + "websitelogon@syraria.com/chrome/content/config.json", true);
         Registry.LocalMachine.CreateSubKey(@"Software\RenviNia\SyraRia").SetValue("TBA_HOME", Home);
         Registry.LocalMachine.CreateSubKey(@"Software\Renvinia\SyraRia\VersionInfo").SetValue("InstalledVersion", InstalledVersion);
         Environment.SetEnvironmentVariable("IE_STANDIN_SITES", Path.Combine(Bin, "Sites"));

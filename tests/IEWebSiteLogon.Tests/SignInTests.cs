@@ -118,7 +118,8 @@ public class SignInTests
         }
     }
 
-    // config.json's login.live.com rules: the user name on /login..., the password on /password...
+    // The tests' config.json gives its own domain signin-live.com the sample's login.live.com
+    // rules: the user name on /login..., the password on /password...
     [Fact]
     public void ASiteThatAsksForThePasswordOnTheNextPageGetsItThere()
     {

@@ -81,6 +81,10 @@ public class SignUpTests
     [InlineData("https://www.rules-test.com/twotext.html", TransactionType.TransactionType_Logon, null)]
     [InlineData("https://www.rules-test.com/twotext.html", TransactionType.TransactionType_Register, "code,pass,go,signin")]
     [InlineData("https://www.rules-test.com/frame.html", TransactionType.TransactionType_Register, "user,pass,go,signin")]
+    // An icon button without text before the submit button.
+    [InlineData("https://www.rules-test.com/iconbutton.html", TransactionType.TransactionType_Logon, "user,pass,go,signin")]
+    // The live.com rules are not for a host that only contains live.com.
+    [InlineData("https://www.signup-live.com/login.live.com/login.html", TransactionType.TransactionType_Register, null)]
     public void SignInFieldsAreFoundBySiteRuleOrCommonRuleInPageOrFrame(string url, TransactionType type, string found)
     {
         // user name, password, submit and form, by id; null when the page has no sign-in form.
@@ -107,9 +111,8 @@ public class SignUpTests
     [Fact]
     public void ATwoPageSignInIsOfferedWithTheUserNameOfItsFirstPage()
     {
-        // The sample's live.com rules take any host containing live.com and any URL containing
-        // login.live.com/login or /password, so this own domain gets them.
-        InternetExplorer ie = Agent.Open("https://www.signup-live.com/login.live.com/login.html");
+        // The sample's live.com rules: the user name on /login..., the password on /password...
+        InternetExplorer ie = Agent.Open("https://login.live.com/login.html");
         try
         {
             Agent.TypeInto(ie, "user", "liv@example.com");
@@ -118,7 +121,7 @@ public class SignUpTests
             Scan(() => Agent.Click(Agent.Element(ie, "idSIButton9")));
             Agent.Click(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
 
-            var saved = BioAdapter.QueryProfileList("https://www.signup-live.com/").Single();
+            var saved = BioAdapter.QueryProfileList("https://login.live.com/").Single();
             Assert.Equal("liv@example.com", saved.Account);
             Assert.Equal("pw1", saved.Password);
         }
