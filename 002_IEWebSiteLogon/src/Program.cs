@@ -308,7 +308,7 @@ namespace IEWebSiteLogon
 
             //Always set usernamepassword = 1
             //For OTP designator, if it is VIP, set it to VIP
-            if (OTPType == 0)
+            if (OTPType != 0)
             {
                 setStatus = bioLayer.TLDSetProfile(url, list, 1, 1,
                             AuthenticationDisplayType.UsernamePasswordVIP);
@@ -490,7 +490,7 @@ namespace IEWebSiteLogon
 
             syncID.Clear();
             syncID.Add(itm);
-            if (bioLayer.QuerySyncID(ref syncID))
+            if (bioLayer.SetSyncID(syncID))
             {
                 return true;
             }

@@ -244,6 +244,16 @@ namespace BioLayerAdapter
             return true;
         }
 
+        public bool SetSyncID(List<SyncID> ids)
+        {
+            lock (gate)
+            {
+                syncIDs.Clear();
+                syncIDs.AddRange(ids);
+            }
+            return true;
+        }
+
         public void FireDataBaseEvent(DatabaseEventType type, uint kind)
         {
             lock (gate)

@@ -188,6 +188,13 @@ public class SignUpTests
     }
 
     [Fact]
+    public void TheFirstSyncIDIsStoredAndALaterOneRefused()
+    {
+        Assert.True(BioAdapter.SetSyncID("ann", "pw1"));
+        Assert.False(BioAdapter.SetSyncID("bob", "pw2"));
+    }
+
+    [Fact]
     public void AUserWithoutAFingerIsOfferedEnrollment()
     {
         string fingers = Environment.GetEnvironmentVariable("BIOLAYER_ENROLLED_FINGERS");
