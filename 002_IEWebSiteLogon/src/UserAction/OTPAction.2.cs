@@ -106,6 +106,8 @@ namespace IEWebSiteLogon.UserAction
 
                 if (_timerEvent != null)
                 {
+                    // A stop is no retry, whatever an earlier timeout left in the result.
+                    _timerResult = false;
                     _timerEvent.Set();
                 }
 
@@ -129,6 +131,7 @@ namespace IEWebSiteLogon.UserAction
                 return;
             }
 
+            bool raised = false;
             try
             {
                 string otp1 = string.Empty;
@@ -137,12 +140,17 @@ namespace IEWebSiteLogon.UserAction
                 // Logs only whether codes arrived, never the codes themselves.
                 IEWLOForm.Trace("otp1 received: " + !string.IsNullOrEmpty(otp1) + ", otp2 received: " + !string.IsNullOrEmpty(otp2));
                 // Raised on failure too, with OTPResult false. Handlers run on the worker thread.
+                raised = true;
                 OnOTPLogin(new OTPEventArgs(result, otp1, otp2));
 
                 otpAction.LoginBar.Hide();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                IEWLOForm.Trace("OTP login exception: " + ex.Message);
+                // A failure while getting the codes still ends the sign-in for its subscribers.
+                if (!raised)
+                    OnOTPLogin(new OTPEventArgs(false, string.Empty, string.Empty));
             }
         }
 
@@ -300,8 +308,13 @@ namespace IEWebSiteLogon.UserAction
                 _vipTimerDlg.Timeout += vipTimerDlg_Timeout;
             }
 
+            // The one event is made ready before the dialog shows, so a close or timeout right
+            // after Show still releases this wait.
+            if (_timerEvent == null)
+                _timerEvent = new ManualResetEvent(false);
+            else
+                _timerEvent.Reset();
             _vipTimerDlg.Show();
-            _timerEvent = new ManualResetEvent(false);
             _timerEvent.WaitOne();
 
             return _timerResult;
