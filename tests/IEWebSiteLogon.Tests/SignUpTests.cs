@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using BioLayerAdapter;
 using IEWebSiteLogon;
 using IEWebSiteLogon.UI;
 using Microsoft.Win32;
@@ -157,6 +159,30 @@ public class SignUpTests
                 SignIn(ie, "eve", "pw1", how);
                 Assert.Null(Agent.Bar(ie, RegisterHtmlBar.HTML_ID_BUTTON_SAVE));
             }
+        }
+        finally
+        {
+            Agent.Close(ie);
+        }
+    }
+
+    [Fact]
+    public void ASignInLeftForASiteWithASavedAccountBeforeTheOfferShowsGetsTheLoginBarThere()
+    {
+        string other = "https://www.shop-test.com/signin.html";
+        BioAdapter.SetProfileList(other, new List<WEBProfile> { new WEBProfile("ann", "pw1", "", other) });
+        InternetExplorer ie = Agent.Open("https://www.signup-leave.com/signin.html");
+        try
+        {
+            Agent.TypeInto(ie, "user", "eve");
+            Agent.TypeInto(ie, "pass", "pw1");
+            // The user signs in and goes on to the other site before the agent's next scan.
+            Agent.UI(() =>
+            {
+                Agent.Click(Agent.Element(ie, "go"));
+                Agent.Go(ie, other);
+            });
+            Assert.True(Agent.WaitFor(() => Agent.Bar(ie, LoginHtmlBar.HTML_ID_DESCRIPTION) != null));
         }
         finally
         {

@@ -67,7 +67,9 @@ namespace IEWebSiteLogon.UserAction
         /// </summary>
         public override void Stop()
         {
-            Registerbar.Hide();
+            // The bar exists only once ShowUI has run.
+            if (Registerbar != null)
+                Registerbar.Hide();
             //If call to Hide() does not throw an error meaning it was successful, then cancel action.
             this.OnRegister(new RegisterEventArgs(false, Profile));
             RemoveAction(this);
@@ -133,9 +135,10 @@ namespace IEWebSiteLogon.UserAction
                 Registerbar.Hide();
  
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                //if IE crash
+                //if IE crash, or the profile could not be saved
+                IEWLOForm.Trace("Save exception: " + ex.Message);
             }
         }
 
