@@ -542,6 +542,7 @@ namespace IEWebSiteLogon
             try
             {
                 SHDocVw.ShellWindowsClass shellWindow = new SHDocVw.ShellWindowsClass();
+                List<SHDocVw.InternetExplorer> suspendList = new List<SHDocVw.InternetExplorer>();
                 foreach (SHDocVw.InternetExplorer ie in shellWindow)
                 {
                     // Each window is probed on a worker thread so that a hung IE process cannot
@@ -554,6 +555,7 @@ namespace IEWebSiteLogon
                     {
                         IEWLOForm.Trace("IE process suspend. jump it.");
                         t.Abort();
+                        suspendList.Add(ie);
                         continue;
                     }
 
@@ -586,8 +588,9 @@ namespace IEWebSiteLogon
                         foreach (SHDocVw.InternetExplorer ie in shellWindow)
                         {
                             // A tracked window counts as open only if it is still listed and still
-                            // hosted by iexplore.
-                            if (ie.FullName.ToLower().Contains("iexplore") && ie.Equals(kv.Key))
+                            // hosted by iexplore. One that did not answer this tick is still open,
+                            // and its FullName is not read again on this thread.
+                            if (ie.Equals(kv.Key) && (suspendList.Contains(ie) || ie.FullName.ToLower().Contains("iexplore")))
                             {
                                 isClosed = false;
                             }
