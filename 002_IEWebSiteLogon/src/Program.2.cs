@@ -48,14 +48,14 @@ namespace IEWebSiteLogon
             foreach (System.Reflection.AssemblyName strAssemblyName in arrReferencedAssmblies)
             {
                 SyraRia.Util.LogFile.LogLine(SyraRia.Util.LogFile.LogLevel.LogLevel_Trace, "Assembly Info: " + strAssemblyName);
-                if (strAssemblyName.FullName.Substring(0, strAssemblyName.FullName.IndexOf(",")) == args.Name.Substring(0, args.Name.IndexOf(",")))
+                if (strAssemblyName.FullName.Substring(0, strAssemblyName.FullName.IndexOf(",")) == args.Name.Split(',')[0])
                 {
                     strTempAssemblyPath = mainAssembly.Location;
                     int intIndex = strTempAssemblyPath.LastIndexOf('\\');
                     // Remove keeps the trailing backslash, so the file name can be appended
                     // directly.
                     strTempAssemblyPath = strTempAssemblyPath.Remove(intIndex + 1);
-                    strTempAssemblyPath = strTempAssemblyPath + args.Name.Substring(0, args.Name.IndexOf(",")) + ".dll";
+                    strTempAssemblyPath = strTempAssemblyPath + args.Name.Split(',')[0] + ".dll";
                 }
             }
             try

@@ -110,8 +110,10 @@ namespace IEWebSiteLogon.UI
                             IEWLOForm.Trace(String.Format("Exception:{0}", ex.Message), LogFile.LogLevel.LogLevel_Warn);
                             try
                             {
-                                // If setup fails, the whole bar is removed through its wrapper.
+                                // If setup fails, the whole bar is removed through its wrapper, and
+                                // its placeholder with it.
                                 RemoveNode((IHTMLDOMNode)this.IEAdapter.Doc3.getElementById(Name));
+                                RemoveNode(HTML_ID_PLACEHOLDER);
                             }
                             catch
                             {

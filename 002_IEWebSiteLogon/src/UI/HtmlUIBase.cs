@@ -219,7 +219,7 @@ namespace IEWebSiteLogon.UI
         protected void ExecScript(string script, IHTMLDocument2 doc2)
         {
             var doc3 = (IHTMLDocument3)doc2;
-            HTMLHeadElement head = doc3.getElementsByTagName(@"head").Cast<HTMLHeadElement>().First();
+            HTMLHeadElement head = doc3.getElementsByTagName(@"head").Cast<HTMLHeadElement>().FirstOrDefault();
             if (head == null)
                 return;
 
@@ -241,7 +241,7 @@ namespace IEWebSiteLogon.UI
         protected void InsertScriptLink(string src, IHTMLDocument2 doc2)
         {
             var doc3 = (IHTMLDocument3)doc2;
-            HTMLHeadElement head = doc3.getElementsByTagName(@"head").Cast<HTMLHeadElement>().First();
+            HTMLHeadElement head = doc3.getElementsByTagName(@"head").Cast<HTMLHeadElement>().FirstOrDefault();
             if (head == null)
                 return;
 
