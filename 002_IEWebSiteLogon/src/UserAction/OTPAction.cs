@@ -51,13 +51,17 @@ namespace IEWebSiteLogon.UserAction
         protected ActionBase(InternetExplorer ie)
         {
             // Every action registers itself in a shared list. It stays there until an End event or
-            // RemoveAction takes it out.
-            AllInstance.Add(this);
+            // RemoveAction takes it out. Actions are made and callbacks come on several threads, so
+            // the list is locked.
+            lock (AllInstance)
+            {
+                AllInstance.Add(this);
+            }
             this.IEAdapter = new IEAdapter(ie);
         }
 
 
-        private static List<ActionBase> allInstance = null;
+        private static List<ActionBase> allInstance = new List<ActionBase>();
 
         public static List<ActionBase> AllInstance
         {
@@ -117,10 +121,13 @@ namespace IEWebSiteLogon.UserAction
             get
             {
                 Int32 currentID = Thread.CurrentThread.ManagedThreadId;
-                foreach (var item in AllInstance)
+                lock (AllInstance)
                 {
-                    if (currentID == item.ThreadId)
-                        return item;
+                    foreach (var item in AllInstance)
+                    {
+                        if (currentID == item.ThreadId)
+                            return item;
+                    }
                 }
                 return null;
             }
@@ -130,8 +137,11 @@ namespace IEWebSiteLogon.UserAction
         {
             try
             {
-                // Errors are ignored here, for example when the list has never been created.
-                allInstance.Remove(action);
+                // Errors are ignored here.
+                lock (allInstance)
+                {
+                    allInstance.Remove(action);
+                }
             }
             catch (Exception)
             {
