@@ -544,22 +544,24 @@ namespace TrueAPIAdapter
                     return System.Convert.ToString((int)((int)((ta_Property))));
                 }
             }
-            // Subtracts one for each zero byte anywhere in the buffer, so a trailing terminator is
-            // dropped. Example: bytes 41 42 00 give length 2, and the text is "AB".
+            // The text ends at the first zero byte, so the terminator and anything after it are
+            // dropped. Example: bytes 41 42 00 43 give length 2, and the text is "AB".
             int byteCounter = ta_Property.m_TA_PropData.Length;
             System.Text.UTF8Encoding myEncoding = null;
             byte[] data = null;
             myEncoding = new System.Text.UTF8Encoding();
             data = ta_Property.m_TA_PropData;
+            int byteIndex = 0;
             foreach (byte byt in data)
             {
                 sbyte mySbyte = ((sbyte)(byt));
                 if (mySbyte == 0)
                 {
-                    byteCounter = (byteCounter - 1);
+                    byteCounter = byteIndex;
+                    break;
                 }
+                byteIndex = (byteIndex + 1);
             }
-            // Text with a zero byte in the middle loses that many bytes at the end instead.
             return myEncoding.GetString(ta_Property.m_TA_PropData, 0, byteCounter);
         }
     }

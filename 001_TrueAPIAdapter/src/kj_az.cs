@@ -78,9 +78,9 @@ namespace TrueAPIAdapter
         }
 
         /// <summary>
-        /// Never returns an empty array: a null instance or zero-length text gives one zero byte,
-        /// so native code always gets a terminated buffer. No terminator is added to non-empty
-        /// text.
+        /// Never returns an empty array: a null instance, a null array or zero-length text gives one
+        /// zero byte, so native code always gets a terminated buffer. No terminator is added to
+        /// non-empty text.
         /// </summary>
         public static unsafe sbyte[] ToNativeBytes(TA_String ta_String)
         {
@@ -88,7 +88,7 @@ namespace TrueAPIAdapter
             {
                 return new sbyte[1];
             }
-            else if (ta_String.m_TA_String.Length == 0)
+            else if (ta_String.m_TA_String == null || ta_String.m_TA_String.Length == 0)
             {
                 return new sbyte[1];
             }

@@ -134,14 +134,16 @@ namespace IEWebSiteLogon
                 if (dwWindowStateFlags == 2)
                 {
                     // Not visible(inactive):2
-                    BioAdapter.ReleaseFocus(_currentAction.PtrId);
+                    if (_currentAction != null)
+                        BioAdapter.ReleaseFocus(_currentAction.PtrId);
                     IEWLOForm.Trace("IE window is inactive. URL: " + strDomain);
                 }
                 if (dwWindowStateFlags == 3)
                 {
                     // Visible (active) : 3
                     IEWLOForm.Trace("IE window is active. URL: " + strDomain);
-                    BioAdapter.AcquireFocus(_currentAction.PtrId);
+                    if (_currentAction != null)
+                        BioAdapter.AcquireFocus(_currentAction.PtrId);
                 }
             }
             catch (Exception ex)
@@ -302,7 +304,7 @@ namespace IEWebSiteLogon
             }
             catch (Exception ex) 
             {
-               
+                IEWLOForm.Trace("ScanIEDocument exception: " + ex.Message);
             }
         }
 
@@ -546,6 +548,8 @@ namespace IEWebSiteLogon
                     }
                     catch (Exception ex)
                     {
+                        // A later submit by the user is not an automatic one.
+                        _isAutoSubmitting = false;
                         IEWLOForm.Trace("IEExplorerStack_Login exception:  " + ex.Message);
                     }
                 };
@@ -763,23 +767,24 @@ namespace IEWebSiteLogon
                 IEWLOForm.Trace("The rectangleWorkArea.Height is " + workAreaHeight.ToString());
                 IEWLOForm.Trace("The rectangleWorkArea.Width is" + workAreaWidth.ToString());
 
-                RegistryKey regKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main", true);
-
-                byte[] windowPlacement = (byte[])regKey.GetValue("Window_Placement");
-
-                if (rect.left <= 0 && rect.top <= 0 && ((rect.right - rect.left) >= workAreaWidth))
+                using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main", true))
                 {
-                    IEWLOForm.Trace("The IE is full size");
+                    byte[] windowPlacement = (byte[])regKey.GetValue("Window_Placement");
 
-                    windowPlacement[4] = 2;
-                    windowPlacement[8] = 3;
-                    regKey.SetValue("Window_Placement", windowPlacement, RegistryValueKind.Binary);
-                }
-                else
-                {
-                    windowPlacement[4] = 0;
-                    windowPlacement[8] = 1;
-                    regKey.SetValue("Window_Placement", windowPlacement, RegistryValueKind.Binary);
+                    if (rect.left <= 0 && rect.top <= 0 && ((rect.right - rect.left) >= workAreaWidth))
+                    {
+                        IEWLOForm.Trace("The IE is full size");
+
+                        windowPlacement[4] = 2;
+                        windowPlacement[8] = 3;
+                        regKey.SetValue("Window_Placement", windowPlacement, RegistryValueKind.Binary);
+                    }
+                    else
+                    {
+                        windowPlacement[4] = 0;
+                        windowPlacement[8] = 1;
+                        regKey.SetValue("Window_Placement", windowPlacement, RegistryValueKind.Binary);
+                    }
                 }
 
                 IEWLOForm.Trace("Finish RecordIERect");

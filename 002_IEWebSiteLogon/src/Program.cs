@@ -95,14 +95,16 @@ namespace IEWebSiteLogon
             // A missing key or value throws inside the try and yields an empty path.
             try
             {
-                Microsoft.Win32.RegistryKey syraria_key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\RenviNia\SyraRia");
-                string tba_path = syraria_key.GetValue("TBA_HOME").ToString();
-                if (!string.IsNullOrEmpty(tba_path))
+                using (Microsoft.Win32.RegistryKey syraria_key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\RenviNia\SyraRia"))
                 {
-                    // TBA_HOME is concatenated directly, so the registry value must already end
-                    // with a path separator.
-                    tba_path = tba_path + "websitelogon@syraria.com" + @"\chrome\content\config.json";
-                    return tba_path;
+                    string tba_path = syraria_key.GetValue("TBA_HOME").ToString();
+                    if (!string.IsNullOrEmpty(tba_path))
+                    {
+                        // TBA_HOME is concatenated directly, so the registry value must already end
+                        // with a path separator.
+                        tba_path = tba_path + "websitelogon@syraria.com" + @"\chrome\content\config.json";
+                        return tba_path;
+                    }
                 }
             }
             catch (Exception)

@@ -224,6 +224,8 @@ namespace IEWebSiteLogon.UserAction
         void selectFingerDlg_SelectFinger(object sender, SelectFingerEventArgs e)
         {
             selectedFinger = e.SelectedFinger;
+            // Each enrollment's progress starts from nothing.
+            progress = 0;
             IEWLOForm.Instance.BeginInvoke(new Action(delegate()
                 {
                     ThreadId = Thread.CurrentThread.ManagedThreadId;
@@ -253,8 +255,8 @@ namespace IEWebSiteLogon.UserAction
                 case UIFeedbackType.GoUp:
                     if (enrollFingerDlg != null && enrollFingerDlg.IsShown)
                     {
-                        enrollFingerDlg.Progress = progress;
                         progress += 33;
+                        enrollFingerDlg.Progress = progress;
                     }
                     break;
             }
