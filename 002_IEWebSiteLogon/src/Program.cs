@@ -61,8 +61,8 @@ namespace IEWebSiteLogon
 
         /// <summary>
         /// Returns every whitelist entry whose Domain is the host or a parent domain of it and whose
-        /// URL pattern matches the full URL, ignoring case. The list is empty when no configuration is
-        /// loaded. A relative or malformed url makes the Uri constructor throw.
+        /// URL pattern matches the full URL, ignoring case. The list is empty when no configuration
+        /// is loaded. A relative or malformed url makes the Uri constructor throw.
         /// </summary>
         public List<WebsiteObject> GetWebsiteObjectByURL(string url)
         {
