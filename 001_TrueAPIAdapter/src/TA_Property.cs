@@ -27,10 +27,9 @@ namespace TrueAPIAdapter
         /// </summary>
         public TA_Property(TA_Card_Property prop, string ta_String)
         {
-            TA_Property TA_Temp = null;
             // Builds the text form first; properties not in the switch keep it. Text of "true" or
             // "false" becomes a bool buffer instead.
-            TA_Temp = ((TA_Property)(ta_String));
+            TA_Property TA_Temp = (TA_Property)ta_String;
 
             switch (prop)
             {
@@ -78,15 +77,14 @@ namespace TrueAPIAdapter
                         {
                             // A negative number wraps to a large unsigned value here and is not
                             // rejected.
-                            uint tempAllowDisplay = ((uint)(System.Convert.ToInt32(ta_String)));
-                            TA_Temp = ((TA_Property)(tempAllowDisplay));
+                            TA_Temp = ((TA_Property)((uint)System.Convert.ToInt32(ta_String)));
                         }
                         break;
                     }
             }
             // The name decides how the string conversion reads this buffer back, so it has to
             // match the enum member exactly.
-            TA_Temp.m_TA_PropName = System.Enum.GetName((((TA_Card_Property)((TA_Card_Property)(prop)))).GetType(), ((TA_Card_Property)((TA_Card_Property)(prop))));
+            TA_Temp.m_TA_PropName = System.Enum.GetName(typeof(TA_Card_Property), prop);
             // Copies the temporary into this instance, cloning the data array so the two never
             // share it.
             op_Assign(TA_Temp);
@@ -94,17 +92,15 @@ namespace TrueAPIAdapter
 
         public TA_Property(TA_App_Property prop, string ta_String)
         {
-            TA_Property TA_Temp = null;
-            TA_Temp = ((TA_Property)(ta_String));
-            TA_Temp.m_TA_PropName = System.Enum.GetName((((TA_App_Property)((TA_App_Property)(prop)))).GetType(), ((TA_App_Property)((TA_App_Property)(prop))));
+            TA_Property TA_Temp = (TA_Property)ta_String;
+            TA_Temp.m_TA_PropName = System.Enum.GetName(typeof(TA_App_Property), prop);
             op_Assign(TA_Temp);
         }
 
         public TA_Property(TA_Macro_Property prop, string ta_String)
         {
-            TA_Property TA_Temp = null;
-            TA_Temp = ((TA_Property)(ta_String));
-            TA_Temp.m_TA_PropName = System.Enum.GetName((((TA_Macro_Property)((TA_Macro_Property)(prop)))).GetType(), ((TA_Macro_Property)((TA_Macro_Property)(prop))));
+            TA_Property TA_Temp = (TA_Property)ta_String;
+            TA_Temp.m_TA_PropName = System.Enum.GetName(typeof(TA_Macro_Property), prop);
             op_Assign(TA_Temp);
         }
 
@@ -150,7 +146,7 @@ namespace TrueAPIAdapter
                         break;
                     }
             }
-            TA_Temp.m_TA_PropName = System.Enum.GetName((((TA_Shortcut_Property)((TA_Shortcut_Property)(prop)))).GetType(), ((TA_Shortcut_Property)((TA_Shortcut_Property)(prop))));
+            TA_Temp.m_TA_PropName = System.Enum.GetName(typeof(TA_Shortcut_Property), prop);
             op_Assign(TA_Temp);
         }
 
@@ -159,8 +155,7 @@ namespace TrueAPIAdapter
         /// </summary>
         public TA_Property(TA_Identity_Property prop, string ta_String)
         {
-            TA_Property TA_Temp = null;
-            TA_Temp = ((TA_Property)(ta_String));
+            TA_Property TA_Temp = (TA_Property)ta_String;
             switch (prop)
             {
                 case TA_Identity_Property.TA_Id_Subscription:
@@ -190,7 +185,7 @@ namespace TrueAPIAdapter
                         break;
                     }
             }
-            TA_Temp.m_TA_PropName = System.Enum.GetName((((TA_Identity_Property)((TA_Identity_Property)(prop)))).GetType(), ((TA_Identity_Property)((TA_Identity_Property)(prop))));
+            TA_Temp.m_TA_PropName = System.Enum.GetName(typeof(TA_Identity_Property), prop);
             op_Assign(TA_Temp);
         }
 
@@ -200,7 +195,6 @@ namespace TrueAPIAdapter
         public TA_Property(TA_API_Context_Property prop, string ta_String)
         {
             TA_Property TA_Temp = null;
-            TA_Temp = null;
             switch (prop)
             {
                 case TA_API_Context_Property.TA_API_HasSensor:
@@ -266,7 +260,7 @@ namespace TrueAPIAdapter
                         break;
                     }
             }
-            TA_Temp.m_TA_PropName = System.Enum.GetName((((TA_API_Context_Property)((TA_API_Context_Property)(prop)))).GetType(), ((TA_API_Context_Property)((TA_API_Context_Property)(prop))));
+            TA_Temp.m_TA_PropName = System.Enum.GetName(typeof(TA_API_Context_Property), prop);
             op_Assign(TA_Temp);
         }
         
@@ -300,12 +294,9 @@ namespace TrueAPIAdapter
         
         public static implicit operator TA_Property(string ta_String)
         {
-            TA_Property TA_Output = null;
-            TA_Output = new TA_Property();
-            System.Text.UTF8Encoding myEncoding = null;
-            byte[] myData = null;
-            myEncoding = new System.Text.UTF8Encoding();
-            myData = myEncoding.GetBytes(ta_String);
+            TA_Property TA_Output = new TA_Property();
+            System.Text.UTF8Encoding myEncoding = new System.Text.UTF8Encoding();
+            byte[] myData = myEncoding.GetBytes(ta_String);
             int byteIndex = 0;
             // "true" and "false" in any case become a one-byte bool value, even for properties
             // that hold text.
@@ -324,9 +315,7 @@ namespace TrueAPIAdapter
                 }
             }
             TA_Output.SetSize(myData.Length);
-            byte[] data = null;
-            data = myData;
-            foreach (byte byt in data)
+            foreach (byte byt in myData)
             {
                 TA_Output.m_TA_PropData[byteIndex] = byt;
                 byteIndex = (byteIndex + 1);
@@ -362,42 +351,38 @@ namespace TrueAPIAdapter
             // so the stored name picks the decoding.
             if (ta_Property.m_TA_PropName == "TA_API_Version")
             {
-                TA_API_Version_Number rtnInt;
+                TA_API_Version_Number version;
                 unsafe
                 {
-                    rtnInt = ((TA_API_Version_Number)(ta_Property));
+                    version = ((TA_API_Version_Number)(ta_Property));
                 }
-                return System.Enum.GetName(((TA_API_Version_Number)(rtnInt)).GetType(), ((TA_API_Version_Number)(rtnInt)));
+                return System.Enum.GetName(typeof(TA_API_Version_Number), version);
             }
             if (ta_Property.m_TA_PropName == "TA_Card_Prop_Kind")
             {
-                TA_Card_Kind rtnInt;
+                TA_Card_Kind kind;
                 unsafe
                 {
                     // Enum.GetName gives null for a kind value with no named member.
-                    rtnInt = ((TA_Card_Kind)((int)(ta_Property)));
+                    kind = ((TA_Card_Kind)((int)(ta_Property)));
                 }
-                return System.Enum.GetName(((TA_Card_Kind)(rtnInt)).GetType(), ((TA_Card_Kind)(rtnInt)));
+                return System.Enum.GetName(typeof(TA_Card_Kind), kind);
             }
             if (ta_Property.m_TA_PropName == "TA_API_HasSensor")
             {
-                bool sensorState = (bool)ta_Property;
-                return System.Convert.ToString(sensorState);
+                return System.Convert.ToString((bool)ta_Property);
             }
             if (ta_Property.m_TA_PropName == "TA_Card_Macro_Activated")
             {
-                bool macroActive = (bool)ta_Property;
-                return System.Convert.ToString(macroActive);
+                return System.Convert.ToString((bool)ta_Property);
             }
             if (ta_Property.m_TA_PropName == "TA_Id_User_Enrolled")
             {
-                bool userEnrolled = (bool)ta_Property;
-                return System.Convert.ToString(userEnrolled);
+                return System.Convert.ToString((bool)ta_Property);
             }
             if (ta_Property.m_TA_PropName == "TA_API_AllowWindowsPassword")
             {
-                bool allowWinPwd = (bool)ta_Property;
-                return System.Convert.ToString(allowWinPwd);
+                return System.Convert.ToString((bool)ta_Property);
             }
             if (ta_Property.m_TA_PropName == "TA_API_LastError")
             {
@@ -406,156 +391,150 @@ namespace TrueAPIAdapter
                 {
                     lastError = ((TA_ErrorKinds)(ta_Property));
                 }
-                return System.Enum.GetName(((TA_ErrorKinds)(lastError)).GetType(), ((TA_ErrorKinds)(lastError)));
+                return System.Enum.GetName(typeof(TA_ErrorKinds), lastError);
             }
             if (ta_Property.m_TA_PropName == "TA_Id_Discovery_Allowed")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((long)((long)((ta_Property))));
+                    return System.Convert.ToString((long)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_Id_VIP_Discovery_Allowed")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((long)((long)((ta_Property))));
+                    return System.Convert.ToString((long)ta_Property);
                 }
             }
             if ((ta_Property.m_TA_PropName == "TA_Id_Subscription") || (ta_Property.m_TA_PropName == "TA_Card_Display_DontShow"))
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_Card_Prop_Created")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((long)((long)((ta_Property))));
+                    return System.Convert.ToString((long)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_Card_Prop_Modified")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((long)((long)((ta_Property))));
+                    return System.Convert.ToString((long)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_Card_Prompt_Allowed")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((long)((long)((ta_Property))));
+                    return System.Convert.ToString((long)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_Authenticated")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((long)((long)((ta_Property))));
+                    return System.Convert.ToString((long)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_ParentWindowHandle")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((ulong)((ulong)((ta_Property))));
+                    return System.Convert.ToString((ulong)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_PasswordAttemptLimit")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_BiometricAttemptLimit")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_VerifyTimeoutSecs")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_UserEnrollmentCount")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_SkinIndex")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_EventMask")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_PbaType")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_OTP_Type")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_API_PbaEnabled")
             {
-                bool pbaEnabled = (bool)ta_Property;
-                return System.Convert.ToString(pbaEnabled);
+                return System.Convert.ToString((bool)ta_Property);
             }
             if (ta_Property.m_TA_PropName == "TA_API_SsoEnabled")
             {
-                bool ssoEnabled = (bool)ta_Property;
-                return System.Convert.ToString(ssoEnabled);
+                return System.Convert.ToString((bool)ta_Property);
             }
             if ((ta_Property.m_TA_PropName == "TA_Shortcut_Prop_Ratio") || (ta_Property.m_TA_PropName == "TA_Shortcut_Prop_Frequency"))
             {
                 unsafe
                 {
-                    return System.Convert.ToString((uint)((uint)((ta_Property))));
+                    return System.Convert.ToString((uint)ta_Property);
                 }
             }
             if (ta_Property.m_TA_PropName == "TA_Shortcut_Prop_Index")
             {
                 unsafe
                 {
-                    return System.Convert.ToString((int)((int)((ta_Property))));
+                    return System.Convert.ToString((int)ta_Property);
                 }
             }
             // The text ends at the first zero byte, so the terminator and anything after it are
             // dropped. Example: bytes 41 42 00 43 give length 2, and the text is "AB".
             int byteCounter = ta_Property.m_TA_PropData.Length;
-            System.Text.UTF8Encoding myEncoding = null;
-            byte[] data = null;
-            myEncoding = new System.Text.UTF8Encoding();
-            data = ta_Property.m_TA_PropData;
+            System.Text.UTF8Encoding myEncoding = new System.Text.UTF8Encoding();
             int byteIndex = 0;
-            foreach (byte byt in data)
+            foreach (byte byt in ta_Property.m_TA_PropData)
             {
-                sbyte mySbyte = ((sbyte)(byt));
-                if (mySbyte == 0)
+                if (byt == 0)
                 {
                     byteCounter = byteIndex;
                     break;

@@ -13,22 +13,17 @@ namespace TrueAPIAdapter
         
         public TA_String(string ta_String)
         {
-            System.Text.UTF8Encoding myEncoding = null;
-            byte[] myData = null;
-            byte[] data = null;
-            
-            myEncoding = new System.Text.UTF8Encoding();
+            System.Text.UTF8Encoding myEncoding = new System.Text.UTF8Encoding();
             
             // A null string throws ArgumentNullException here; an empty string gives a zero-length
             // array.
-            myData = myEncoding.GetBytes(ta_String);
+            byte[] myData = myEncoding.GetBytes(ta_String);
             
             int byteIndex = 0;
             m_TA_String = new sbyte[myData.Length];
-            data = myData;
             // Copies byte for byte; bytes of 0x80 and above become negative sbyte values with the
             // same bit pattern, so nothing is lost.
-            foreach (byte byt in data)
+            foreach (byte byt in myData)
             {
                 m_TA_String[byteIndex] = (sbyte)byt;
                 byteIndex = (byteIndex + 1);
@@ -58,11 +53,9 @@ namespace TrueAPIAdapter
         /// </summary>
         public static TA_String operator +(TA_String ta_left, TA_String ta_right)
         {
-            TA_String TA_Output;
-            TA_Output = new TA_String(((string)(ta_left)) + ((string)(ta_right)));
             unsafe
             {
-                return TA_Output;
+                return new TA_String((string)ta_left + (string)ta_right);
             }
         }
         
@@ -178,7 +171,7 @@ namespace TrueAPIAdapter
         {
             unsafe
             {
-                return System.Enum.GetName((((TA_ErrorKinds)((TA_ErrorKinds)(ta_Error.m_TA_Error)))).GetType(), ((TA_ErrorKinds)((TA_ErrorKinds)(ta_Error.m_TA_Error))));
+                return System.Enum.GetName(typeof(TA_ErrorKinds), (TA_ErrorKinds)ta_Error.m_TA_Error);
             }
         }
         
@@ -186,7 +179,7 @@ namespace TrueAPIAdapter
         {
             unsafe
             {
-                return (ta_Error.m_TA_Error != 0) ? true : false;
+                return ta_Error.m_TA_Error != 0;
             }
         }
     }
@@ -199,7 +192,7 @@ namespace TrueAPIAdapter
         /// </summary>
         public TA_Exception(TA_ErrorKinds ta_ErrorKind)
                     : 
-            base(System.Enum.GetName((ta_ErrorKind).GetType(), ((TA_ErrorKinds)(ta_ErrorKind))))
+            base(System.Enum.GetName(typeof(TA_ErrorKinds), ta_ErrorKind))
         {
         }
     }
