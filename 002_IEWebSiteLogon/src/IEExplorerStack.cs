@@ -363,7 +363,7 @@ namespace IEWebSiteLogon
                             if (loginAction.IsBiometric)
                             {
                                 loginAction.SetLoginDescription(Resources.IDS_SWIPE_FINGER);
-                                loginAction.SetGetFocusLogo(); ;
+                                loginAction.SetGetFocusLogo();
                             }
                             else
                             {
@@ -504,7 +504,7 @@ namespace IEWebSiteLogon
             string result = null;
             foreach (ManagementObject oReturn in oReturnCollection)
             {
-                result = oReturn["AddressWidth"].ToString(); ;
+                result = oReturn["AddressWidth"].ToString();
             }
             return result;
         }

@@ -355,24 +355,18 @@ namespace IEWebSiteLogon
 
         public static bool SetAuthenticationSuppressed(string url)
         {
-            bool isSuccess = bioLayer.TLDSetAuthenticationSuppressed(ProfileType.Web, url, 1);
-
-            return isSuccess;
+            return bioLayer.TLDSetAuthenticationSuppressed(ProfileType.Web, url, 1);
         }
 
         public static bool SetAuthenticationEnabled(string url)
         {
-            bool isSuccess = bioLayer.TLDSetAuthenticationSuppressed(ProfileType.Web, url, 0);
-
-            return isSuccess;
+            return bioLayer.TLDSetAuthenticationSuppressed(ProfileType.Web, url, 0);
         }
 
 
         public static bool SetDiscoverySuppressed(DontShowType t)
         {
-            bool isSuccess = bioLayer.SetDiscoverySuppressed(t);
-
-            return isSuccess;
+            return bioLayer.SetDiscoverySuppressed(t);
         }
 
         public static bool IsProfileExist(string url)
@@ -421,16 +415,15 @@ namespace IEWebSiteLogon
             if (string.IsNullOrEmpty(url) || webProfile.Count == 0)
                 return false;
 
-            bool isSuccess = bioLayer.TLDSetOTPProfile(url, webProfile);
-            return isSuccess;
+            return bioLayer.TLDSetOTPProfile(url, webProfile);
         }
 
         public static string GetVIPCID()
         {
-            string temp = string.Empty;
-            bioLayer.GetVIPCID(ref temp);
+            string cid = string.Empty;
+            bioLayer.GetVIPCID(ref cid);
 
-            return temp;
+            return cid;
         }
 
         public static bool GetVIPOTP(ref string otp1, ref string otp2)
@@ -440,15 +433,12 @@ namespace IEWebSiteLogon
 
         public static bool TLDIsVIPSuppressed(string url)
         {
-            bool flag = bioLayer.TLDIsVIPSuppressed(ProfileType.Web, url);
-            return flag;
+            return bioLayer.TLDIsVIPSuppressed(ProfileType.Web, url);
         }
 
         public static bool TLDSetVIPSuppressed(string url, bool isSuppressed)
         {
-            bool isSuccess = bioLayer.TLDSetVIPSuppressed(ProfileType.Web, url, isSuppressed ? 1 : 0);
-
-            return isSuccess;
+            return bioLayer.TLDSetVIPSuppressed(ProfileType.Web, url, isSuppressed ? 1 : 0);
         }
 
         /// <summary>

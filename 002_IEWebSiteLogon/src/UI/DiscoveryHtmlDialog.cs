@@ -32,8 +32,7 @@ namespace IEWebSiteLogon.UI
 		}
 		private void OnClosed(object sender, EventArgs e)
 		{
-			HtmlUIEventArgs args = new HtmlUIEventArgs(IEAdapter.IE);
-			OnClosed(args);
+			OnClosed(new HtmlUIEventArgs(IEAdapter.IE));
 		}
 
 		public event EventHandler<HtmlUIEventArgs> GetStarted;
@@ -44,8 +43,7 @@ namespace IEWebSiteLogon.UI
 		}
 		private void OnGetStarted(object sender, EventArgs e)
 		{
-			HtmlUIEventArgs args = new HtmlUIEventArgs(IEAdapter.IE);
-			OnGetStarted(args);
+			OnGetStarted(new HtmlUIEventArgs(IEAdapter.IE));
 		}
 
 		public event EventHandler<HtmlSelectEventArgs> DelayChanged;
@@ -67,8 +65,7 @@ namespace IEWebSiteLogon.UI
 
 			// value is the chosen option's value attribute, "0" to "4". With the options built in
 			// GetHtml it matches selectedIndex.
-			HtmlSelectEventArgs args = new HtmlSelectEventArgs(IEAdapter.IE, domselect.selectedIndex, domselect.value as string);
-			OnDelayChanged(args);
+			OnDelayChanged(new HtmlSelectEventArgs(IEAdapter.IE, domselect.selectedIndex, domselect.value));
 		}
 
 		public override string Name

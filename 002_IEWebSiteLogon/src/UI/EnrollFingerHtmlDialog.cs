@@ -28,8 +28,7 @@ namespace IEWebSiteLogon.UI
         }
         private void OnClosed(object sender, EventArgs e)
         {
-            HtmlUIEventArgs ee = new HtmlUIEventArgs(base.IEAdapter.IE);
-            OnClosed(ee);
+            OnClosed(new HtmlUIEventArgs(IEAdapter.IE));
         }
 
         public event EventHandler<HtmlUIEventArgs> Canceled;
@@ -42,8 +41,7 @@ namespace IEWebSiteLogon.UI
         }
         private void OnCanceled(object sender, EventArgs e)
         {
-            HtmlUIEventArgs ee = new HtmlUIEventArgs(base.IEAdapter.IE);
-            OnCanceled(ee);
+            OnCanceled(new HtmlUIEventArgs(IEAdapter.IE));
         }
 
         /// <summary>

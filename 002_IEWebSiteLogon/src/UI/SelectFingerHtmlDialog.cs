@@ -39,8 +39,7 @@ namespace IEWebSiteLogon.UI {
         /// event.
         /// </summary>
         private void OnClosed(object sender, EventArgs e) {
-            HtmlUIEventArgs arg = new HtmlUIEventArgs(this.IEAdapter.IE);
-            OnClosed(arg);
+            OnClosed(new HtmlUIEventArgs(this.IEAdapter.IE));
         }
         public event EventHandler<SelectFingerEventArgs> SelectFinger;
         protected void OnSelectFinger(SelectFingerEventArgs e) {
@@ -83,8 +82,7 @@ namespace IEWebSiteLogon.UI {
             } else if( id.Equals(HTML_ID_RIGHT_PinkyFinger) == true ) {
                 type = BioLayerAdapter.FingerType.FINGER_RIGHT_PINKY;
             }
-            SelectFingerEventArgs arg = new SelectFingerEventArgs(this.IEAdapter.IE,type);
-            OnSelectFinger(arg);
+            OnSelectFinger(new SelectFingerEventArgs(this.IEAdapter.IE,type));
         }
         #endregion
 

@@ -48,8 +48,7 @@ namespace IEWebSiteLogon.UI
         /// </summary>
         private void OnClosed(object sender, EventArgs e)
         {
-            HtmlUIEventArgs ee = new HtmlUIEventArgs(base.IEAdapter.IE);
-            OnClosed(ee);
+            OnClosed(new HtmlUIEventArgs(IEAdapter.IE));
         }
 
         public event EventHandler<HtmlUIEventArgs> GetStarted;
@@ -62,8 +61,7 @@ namespace IEWebSiteLogon.UI
         }
         private void OnGetStarted(object sender, EventArgs e)
         {
-            HtmlUIEventArgs ee = new HtmlUIEventArgs(base.IEAdapter.IE);
-            OnGetStarted(ee);
+            OnGetStarted(new HtmlUIEventArgs(IEAdapter.IE));
         }
 
         public event EventHandler<HtmlUIEventArgs> NotNow;
@@ -76,8 +74,7 @@ namespace IEWebSiteLogon.UI
         }
         private void OnNotNow(object sender, EventArgs e)
         {
-            HtmlUIEventArgs ee = new HtmlUIEventArgs(base.IEAdapter.IE);
-            OnNotNow(ee);
+            OnNotNow(new HtmlUIEventArgs(IEAdapter.IE));
         }
 
         public event EventHandler<HtmlUIEventArgs> DontShow;
@@ -90,8 +87,7 @@ namespace IEWebSiteLogon.UI
         }
         private void OnDontShow(object sender, EventArgs e)
         {
-            HtmlUIEventArgs ee = new HtmlUIEventArgs(base.IEAdapter.IE);
-            OnDontShow(ee);
+            OnDontShow(new HtmlUIEventArgs(IEAdapter.IE));
         }
 
         public override string Name

@@ -292,7 +292,7 @@ namespace IEWebSiteLogon.UserAction
                                 string path = TBA_HOME_PATH + "Splash.exe";
                                 // The password goes through the program's standard input, not its
                                 // command line, which other processes can read.
-                                string para = QuoteArgument(Profile.Account) + " " + QuoteArgument(Profile.FullAddr) + " " + ((SHDocVw.IWebBrowser2)IEAdapter.IE).HWND;
+                                string para = QuoteArgument(Profile.Account) + " " + QuoteArgument(Profile.FullAddr) + " " + IEAdapter.IE.HWND;
                                 System.Diagnostics.Process Proc = new System.Diagnostics.Process();
                                 Proc.StartInfo.UseShellExecute = false;
                                 Proc.StartInfo.FileName = path;

@@ -157,7 +157,7 @@ namespace IEWebSiteLogon.UserAction
             object emptyStr = System.Type.Missing;
             object emptyObj = System.Type.Missing;
             object emptyObj2 = System.Type.Missing;
-            ((IWebBrowser2)IEAdapter.IE).Navigate2(ref urlStr, ref flagsObj, ref emptyStr, ref emptyObj, ref emptyObj2);
+            IEAdapter.IE.Navigate2(ref urlStr, ref flagsObj, ref emptyStr, ref emptyObj, ref emptyObj2);
         }
 
         public void Dispose() { Stop(); }
