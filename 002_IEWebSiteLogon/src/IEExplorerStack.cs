@@ -394,7 +394,7 @@ namespace IEWebSiteLogon
             if ((_ieWindow.Document as IHTMLDocument2).url == "http://support.renvinia.com/a/SyraRiaIssueReport.aspx")
             {
                 var hdoc = _ieWindow.Document as IHTMLDocument2;
-                string ret = "";
+                string osName = "";
                 //Get Device Information
                 BioAdapter.sBIO_DEVICE_UNIT_INORMATION deviceInfo;
                 BioAdapter.GetDeviceInfo(out deviceInfo);
@@ -430,27 +430,27 @@ namespace IEWebSiteLogon
                             {
                                 if (System.Environment.OSVersion.Version.Minor == 2)
                                 {
-                                    ret = "Windows 8";
+                                    osName = "Windows 8";
                                 }
                                 else if (System.Environment.OSVersion.Version.Minor == 1)
                                 {
-                                    ret = "Windows 7";
+                                    osName = "Windows 7";
                                 }
                                 else if (System.Environment.OSVersion.Version.Minor == 0)
                                 {
-                                    ret = "Windows Vista";
+                                    osName = "Windows Vista";
                                 }
                                 else
                                 {
-                                    ret = "NULL";
+                                    osName = "NULL";
                                 }
                             }
                             else//system not support
                             {
-                                ret = "NULL";
+                                osName = "NULL";
                             }
                             var is3264 = Detect3264();
-                            htmlInputElement.value = ret+" "+is3264+"bit";
+                            htmlInputElement.value = osName+" "+is3264+"bit";
                         }
                         if (tempName == "dnn$ctr3008$DynamicForms$TBR_GUIDc8b9bad0-577a-4e3d-8a98-3e4c32af3025Browser")
                         {

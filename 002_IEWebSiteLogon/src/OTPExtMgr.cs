@@ -368,10 +368,10 @@ namespace IEWebSiteLogon
             //user exist checking
             IHTMLDocument3 document3 = document as IHTMLDocument3;
             IHTMLElementCollection objTags = document3.getElementsByTagName("A");
-            IEnumerator igmlEnum = objTags.GetEnumerator();
-            while (igmlEnum.MoveNext())
+            IEnumerator linkEnum = objTags.GetEnumerator();
+            while (linkEnum.MoveNext())
             {
-                IHTMLElement elem = (IHTMLElement)igmlEnum.Current;
+                IHTMLElement elem = (IHTMLElement)linkEnum.Current;
                 // Exact, case-sensitive match on the link's inner HTML, so extra markup or
                 // whitespace inside the link makes it miss.
                 if (elem.innerHTML == "Sign out")
@@ -490,10 +490,10 @@ namespace IEWebSiteLogon
                 {
                     IHTMLDocument3 document3 = document as IHTMLDocument3;
                     IHTMLElementCollection objTags = document3.getElementsByTagName("A");
-                    IEnumerator igmlEnum = objTags.GetEnumerator();
-                    while (igmlEnum.MoveNext())
+                    IEnumerator linkEnum = objTags.GetEnumerator();
+                    while (linkEnum.MoveNext())
                     {
-                        IHTMLElement elem = (IHTMLElement)igmlEnum.Current;
+                        IHTMLElement elem = (IHTMLElement)linkEnum.Current;
                         if (elem.outerHTML.IndexOf("goToSignOut") > -1)
                         {
                             //navigate to active page

@@ -166,11 +166,11 @@ namespace IEWebSiteLogon
                         break;
                     }
                     // if no submit then search for a 'login' button
-                    var ie = element as IHTMLElement;
+                    var button = element as IHTMLElement;
                     // A button without text, such as an icon button, has no innerText.
-                    if (ie.innerText != null && ie.innerText.ToLower() == "login")
+                    if (button.innerText != null && button.innerText.ToLower() == "login")
                     {
-                        submitButton = ie;
+                        submitButton = button;
                     }
                 }
 

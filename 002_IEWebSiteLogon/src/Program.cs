@@ -45,10 +45,10 @@ namespace IEWebSiteLogon
             string strTempAssemblyPath = "";
             mainAssembly = System.Reflection.Assembly.GetExecutingAssembly();
             System.Reflection.AssemblyName[] arrReferencedAssmblies = mainAssembly.GetReferencedAssemblies();
-            foreach (System.Reflection.AssemblyName strAssemblyName in arrReferencedAssmblies)
+            foreach (System.Reflection.AssemblyName assemblyName in arrReferencedAssmblies)
             {
-                SyraRia.Util.LogFile.LogLine(SyraRia.Util.LogFile.LogLevel.LogLevel_Trace, "Assembly Info: " + strAssemblyName);
-                if (strAssemblyName.FullName.Substring(0, strAssemblyName.FullName.IndexOf(",")) == args.Name.Split(',')[0])
+                SyraRia.Util.LogFile.LogLine(SyraRia.Util.LogFile.LogLevel.LogLevel_Trace, "Assembly Info: " + assemblyName);
+                if (assemblyName.FullName.Substring(0, assemblyName.FullName.IndexOf(",")) == args.Name.Split(',')[0])
                 {
                     strTempAssemblyPath = mainAssembly.Location;
                     int intIndex = strTempAssemblyPath.LastIndexOf('\\');

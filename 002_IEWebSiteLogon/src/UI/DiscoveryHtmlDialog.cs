@@ -87,19 +87,19 @@ namespace IEWebSiteLogon.UI
 			doc2.body.innerHTML = GetHtml();
 
 			IHTMLDocument3 doc3 = (IHTMLDocument3)doc2;
-			// This is the "×" close span; a click on it raises Closed.
-			IHTMLElement overlay = doc3.getElementById(HTML_ID_BUTTON_CLOSE);
-			if (overlay != null)
-				HtmlEventProxy.Create("onclick", overlay, OnClosed, doc3);
+			// The "×" close span; a click on it raises Closed.
+			IHTMLElement btnClose = doc3.getElementById(HTML_ID_BUTTON_CLOSE);
+			if (btnClose != null)
+				HtmlEventProxy.Create("onclick", btnClose, OnClosed, doc3);
 
-			IHTMLElement btnPass = doc3.getElementById(HTML_ID_BUTTON_GetStarted);
-			if (btnPass != null)
-				HtmlEventProxy.Create("onclick", btnPass, OnGetStarted, doc3);
+			IHTMLElement btnGetStarted = doc3.getElementById(HTML_ID_BUTTON_GetStarted);
+			if (btnGetStarted != null)
+				HtmlEventProxy.Create("onclick", btnGetStarted, OnGetStarted, doc3);
 
-			// This is the delay select. It raises DelayChanged on change, not on click.
-			IHTMLElement btnCancel = doc3.getElementById(HTML_ID_SELECT_DELAY);
-			if (btnCancel != null)
-				HtmlEventProxy.Create("onchange", btnCancel, OnDelayChanged, doc3);
+			// The delay select raises DelayChanged on change, not on click.
+			IHTMLElement selDelay = doc3.getElementById(HTML_ID_SELECT_DELAY);
+			if (selDelay != null)
+				HtmlEventProxy.Create("onchange", selDelay, OnDelayChanged, doc3);
 
 			// The doubled braces become literal braces after string.Format. The select is fully
 			// transparent and laid over the label div, so this script copies the chosen option's

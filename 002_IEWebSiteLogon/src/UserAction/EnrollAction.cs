@@ -171,8 +171,8 @@ namespace IEWebSiteLogon.UserAction
 
         void discoveryDlg_DelayChanged(object sender, HtmlSelectEventArgs e)
         {
-            DiscoveryHtmlDialog hso = sender as DiscoveryHtmlDialog;
-            if (hso == null)
+            DiscoveryHtmlDialog dhd = sender as DiscoveryHtmlDialog;
+            if (dhd == null)
                 return;
             switch (e.Index)
             {
@@ -189,7 +189,7 @@ namespace IEWebSiteLogon.UserAction
                     BioAdapter.SetDiscoverySuppressed(DontShowType.Forever);
                     break;
             }
-            hso.Hide();
+            dhd.Hide();
             OnEnrollEnd(new EnrollEndEventArgs(true));
         }
 
