@@ -641,7 +641,7 @@ namespace IEWebSiteLogon
         void submit_keydown(object sender, EventArgs e)
         {
             IEWLOForm.Trace("submit_keydown called.");
-            if ((e as MyEventArgs).Event.keyCode == 13)
+            if ((e as MyEventArgs).Event.keyCode == (int)Keys.Enter)
             {
                 submit_click(sender, e);
             }

@@ -84,12 +84,12 @@ namespace IEWebSiteLogon.UI
             OnLogin(new HtmlButtonLoginEventArgs(IEAdapter.IE, name ?? string.Empty, password == null ? string.Empty : password.value ?? string.Empty));
         }
         /// <summary>
-        /// Enter (key code 13) in the password box logs in like the button.
+        /// Enter in the password box logs in like the button.
         /// </summary>
         private void OnPasswordKeyDown(object sender, EventArgs e)
         {
             MyEventArgs args = e as MyEventArgs;
-            if (args != null && args.Event != null && args.Event.keyCode == 13)
+            if (args != null && args.Event != null && args.Event.keyCode == (int)System.Windows.Forms.Keys.Enter)
                 OnLogin(sender, e);
         }
 
